@@ -1,0 +1,15 @@
+using Unibase.Dependency;
+using Unibase.Platform.Managers;
+using Unibase.Platform.Objects;
+using CALBETRA.Managers;
+
+namespace CALBETRA
+{
+    internal class CALBETRADependencyProvider : IDependencyProvider
+    {
+        public void BuildContainer(IUnibaseContainer container)
+        {
+            container.RegisterType<IContactManager, ContactManager>();
+        }
+    }
+}
