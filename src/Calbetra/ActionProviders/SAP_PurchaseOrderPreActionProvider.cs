@@ -4,7 +4,7 @@ using Galmelio.CRM.Contacts.Infos;
 using Galmelio.CRM.Contacts.Managers;
 using Galmelio.CRM.Places.Managers;
 using Galmelio.Paybacks.Attendances.Infos;
-using Galmelio.Providers.Resources;
+using static Galmelio.Providers.Resources;
 using Galmelio.Transact.Accounting.Infos;
 using Galmelio.Transact.Accounting.Managers;
 using Galmelio.Transact.Inventory.Infos;

@@ -23,7 +23,7 @@ using Unibase.Platform;
 using Unibase.Core.Permissions;
 using Unibase.Core.Infos;
 using Newtonsoft.Json;
-using Galmelio.Providers.Resources;
+using static Galmelio.Providers.Resources;
 using Galmelio.Transact.Inventory.Infos;
 using Unibase.Core.Entities.Utilities;
 using Unibase.Platform.Filters;

@@ -3,7 +3,7 @@ using Galmelio.CRM.Companies.Managers;
 using Galmelio.CRM.Contacts.Managers;
 using Galmelio.CRM.Places.Infos;
 using Galmelio.CRM.Places.Managers;
-using Galmelio.Providers.Resources;
+using static Galmelio.Providers.Resources;
 using Galmelio.Transact.Automation.Infos;
 using Galmelio.Transact.Automation.Managers;
 using Galmelio.Transact.Inventory.Infos;

@@ -32,7 +32,7 @@ using Unibase.Platform.Objects;
 
 namespace Galmelio.Transact.Payments.ActionProviders
 {
-    public class PaymentPortabilityActionProvider : BaseManager, IFormActionProvider
+    public partial class PaymentPortabilityActionProvider : BaseManager, IFormActionProvider
     {
         public string ControllerClass => "Galmelio.Transact.Providers.ActionProviders.Payments.PaymentPortabilityActionProvider";
 

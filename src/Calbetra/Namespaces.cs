@@ -1,0 +1,7 @@
+global using CALBETRAPaymentReq = Galmelio.Transact.Payments.Requests.Payment;
+
+namespace CALBETRA.Apps { }
+
+namespace CALBETRA.Extensions { }
+
+namespace CALBETRA.Requests { }
