@@ -10,6 +10,8 @@ namespace CALBETRA
         public void BuildContainer(IUnibaseContainer container)
         {
             container.RegisterType<IContactManager, ContactManager>();
+            container.RegisterType<Managers.Interfaces.ISPRLPaymentManager, CALBETRAPaymentManager>();
+            container.RegisterType<Managers.Interfaces.ISPRLOrderManager, CALBETRAOrderManager>();
         }
     }
 }

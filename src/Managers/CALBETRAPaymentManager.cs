@@ -14,6 +14,8 @@ using Galmelio.Transact.Accounting.Requests;
 using CALBETRA.Managers.Interfaces;
 using Payment = Galmelio.Transact.Payments.Requests.Payment;
 using PaymentInfo = Galmelio.Transact.Payments.Infos.Payment;
+using SelectRequest = Unibase.Platform.Objects.Data.SelectRequest;
+using ValueType = Unibase.Platform.Objects.Data.ValueType;
 
 namespace CALBETRA.Managers;
 

@@ -3,21 +3,10 @@ using System.Data;
 using Microsoft.Data.Sqlite;
 using Unibase.Data.Enums;
 using Unibase.Data.Expressions;
+using Unibase.Data.Sql;
 
 namespace Unibase.Data
 {
-    public partial class Parameter
-    {
-        public Parameter(string name, object value)
-        {
-            Name = name.TrimStart('@');
-            Value = value;
-        }
-
-        public string Name { get; set; }
-        public object Value { get; set; }
-    }
-
     public partial class ConnectionInfo
     {
         public SqliteConnection Connection { get; set; }
@@ -158,6 +147,8 @@ namespace Unibase.Data.Enums
 
 namespace Unibase.Data.Expressions
 {
+    using Unibase.Data.Sql;
+
     public enum ExpOp
     {
         EQ,
@@ -250,6 +241,18 @@ namespace Unibase.Data.Sorting
 
 namespace Unibase.Data.Sql
 {
+    public partial class Parameter
+    {
+        public Parameter(string name, object value)
+        {
+            Name = name.TrimStart('@');
+            Value = value;
+        }
+
+        public string Name { get; set; }
+        public object Value { get; set; }
+    }
+
     /// <summary>Builds a parameterised SELECT.</summary>
     public partial class Select
     {

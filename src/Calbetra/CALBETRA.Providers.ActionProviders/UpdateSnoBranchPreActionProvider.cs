@@ -62,7 +62,7 @@ namespace CALBETRA.Providers.ActionProviders
         {
             get
             {
-                return ActionProviders.UpdateSnoBranch;
+                return Resources.ActionProviders.UpdateSnoBranch;
             }
         }
 
@@ -80,7 +80,7 @@ namespace CALBETRA.Providers.ActionProviders
             {
                 return new List<UniqueKey>
                 {
-                    ActionProviders.UpdateSnoBranch
+                    Resources.ActionProviders.UpdateSnoBranch
 
                 };
             }

@@ -43,7 +43,7 @@ namespace CALBETRA.Managers
             {
                 var invoiceids = invoiceNos.Split(',', StringSplitOptions.None).Where(x => !string.IsNullOrEmpty(x)).ToList().Select(long.Parse).ToList();
 
-                response1 = await _repository.GetDuesComponentDataAsync(brequest, invoiceids);
+                response1 = await GetDuesComponentDataAsync(brequest, invoiceids);
 
             }
 
@@ -83,22 +83,22 @@ namespace CALBETRA.Managers
                 var RE4 = username;
                 var RE5 = amount;
                 var CKSplain = "YOUR_MERCHANT_ID" + RID + CRN + RE5 + "YOUR_CHECKSUM_KEY";
-                var CKS = await _repository.ComputeSha256Hash(CKSplain);
+                var CKS = await ComputeSha256Hash(CKSplain);
 
 
 
                 var Input_2 = $"CID=YOUR_MERCHANT_ID&RID={RID}&CRN={CRN}&AMT={RE5}&VER=1.0&TYP=TEST&CNY=" +
                               $"INR&RTU=https://payments-uat.example//#/axisgateway/&PPI={CRN}|{DateTime.Now.ToString("M/d/yyyy").Replace("-", "")}|{SAPCOUNTER}|{RE4}|{RE5}&RE1=MN&RE2=&RE3=&RE4=&RE5=&CKS={CKS}";
 
-                var PaymentRequest = await _repository._AESEncrypt("YOUR_AES_KEY_16B", Input_2);
+                var PaymentRequest = await _AESEncrypt("YOUR_AES_KEY_16B", Input_2);
 
                 response.Add("PaymentRequest", PaymentRequest);
 
                 //// Function for enquiry GetPayment
                 var CKSPaymentEnquiryplain = "YOUR_MERCHANT_ID" + RID + CRN + "YOUR_CHECKSUM_KEY";
-                var CKSPaymentEnquiry = _repository.ComputeSha256Hash(CKSPaymentEnquiryplain).Result;
+                var CKSPaymentEnquiry = ComputeSha256Hash(CKSPaymentEnquiryplain).Result;
                 var InputPaymentEnquiry = $"CID=YOUR_MERCHANT_ID&RID={RID}&CRN={CRN}&VER=1.0&TYP=TEST&CRN={CRN}&CKS={CKSPaymentEnquiry}";
-                var PaymentEnquiry = await _repository._AESEncrypt("YOUR_AES_KEY_16B", InputPaymentEnquiry);
+                var PaymentEnquiry = await _AESEncrypt("YOUR_AES_KEY_16B", InputPaymentEnquiry);
                 response.Add("PaymentEnquiry", PaymentEnquiry);
 
 

@@ -270,7 +270,7 @@ namespace CALBETRA.Managers
                 };
 
                 ActionResponse updateStage = new ActionResponse(); /// Initial
-                ActionResponse<Galmelio.Transact.Payments.Infos.Payment> PaymentInoicedata = await SavePaymentByListInvoicesDataAsync(arequest, Paymentreq);
+                ActionResponse<Galmelio.Transact.Payments.Infos.Payment> PaymentInoicedata = await SaveCALBETRAPaymentAsync(arequest, Paymentreq);
                 if (PaymentInoicedata.Status == ResponseStatus.Failure)
                 {
                     if (requestTrans.StartedLocal) await arequest.RollbackTransactionAsync();

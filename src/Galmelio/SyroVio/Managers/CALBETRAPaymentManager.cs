@@ -22,6 +22,7 @@ using Unibase.Platform.Managers;
 using Unibase.Platform.Series.Managers;
 using Unibase.Platform.Series.Options;
 using static Unibase.Platform.Core.Series.Util.Constants;
+using JournalAlloc = Galmelio.Transact.Accounting.Requests.JournalAlloc;
 using CALBETRA.Managers.Interfaces;
 
 namespace CALBETRA.Managers
