@@ -317,8 +317,6 @@ namespace Unibase.Data.Sql
                 sql += " WHERE " + _where.Sql;
             return sql;
         }
-
-        public string toString() => ToString();
     }
 
     /// <summary>Builds a parameterised UPDATE.</summary>

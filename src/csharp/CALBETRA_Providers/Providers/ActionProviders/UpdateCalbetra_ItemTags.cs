@@ -50,7 +50,7 @@ namespace CALBETRA.Providers.ActionProviders
                 var getSap = new Select("unibasecmn_groupwisetags").Columns("groupwisetagid,refid")
                      .InnerJoin("sprlcrm_contactdetails", Exp.EqColumns("unibasecmn_groupwisetags.refid",
                      "sprlcrm_contactdetails.contactid")).Where("sapcin", refid);
-                var dataTable = getSap.toString();
+                var dataTable = getSap.ToString();
                 List<Parameter> Parameters = new List<Parameter>();
                 Parameters.Add(new Parameter("@sapcin", refid));
                 var res = await GetDataTableAsync(reqGet, dataTable.ToString(), Parameters);
