@@ -128,7 +128,7 @@ namespace Example
             var docType = (string)doc["docType"];
             var types = Db.Table($"SELECT name, type FROM pragma_table_info('{docType}')", null).Rows.Cast<System.Data.DataRow>()
                 .ToDictionary(r => r["name"].ToString(), r => r["type"].ToString().ToUpperInvariant(), StringComparer.OrdinalIgnoreCase);
-            IDictionary<string, object> parameters = new ExpandoObject();
+            var parameters = new Dictionary<string, object>();
             foreach (var item in (JObject)doc["parameters"] ?? new JObject())
             {
                 var value = Value(item.Value);
@@ -149,7 +149,7 @@ namespace Example
                 DocType = docType,
                 PrimaryKeyColumn = (string)doc["primaryKeyColumn"],
                 Pk_DatatypeUniqueKey = (string)doc["pkDatatype"],
-                Parameters = (ExpandoObject)parameters
+                Parameters = parameters
             };
         }
 

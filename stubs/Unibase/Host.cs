@@ -145,7 +145,7 @@ namespace Unibase.Platform.Forms.Requests
         public string DocType { get; set; }
         public string PrimaryKeyColumn { get; set; }
         public string Pk_DatatypeUniqueKey { get; set; }
-        public ExpandoObject Parameters { get; set; }
+        public Dictionary<string, object> Parameters { get; set; }
     }
 }
 
@@ -156,7 +156,7 @@ namespace Unibase.Platform.Forms.Providers
     public enum FormActionType
     {
         PreAction = 1,
-        ActionBased = 2
+        ActionBased = 3
     }
 
     public partial class FormActionProviderObject
