@@ -128,3 +128,17 @@ INSERT OR IGNORE INTO Forms (Name, DBTableName) VALUES
     ('CALBETRA.MappingByPrimaryContact', 'sprlcrm_mappingprimarycontacts'),
     ('CALBETRA.MappingBySubContact', 'sprlcrm_mappingprimarycontacts'),
     ('CALBETRA.CALBETRAContactDetails', 'vw_sprlcrm_contactdetails');
+
+CREATE TABLE IF NOT EXISTS calbetra_claimitemrejectionlog (
+    claimitemrejectionlogid INTEGER PRIMARY KEY,
+    orderitemid INTEGER,
+    actualquantity REAL,
+    rejectedquantity REAL,
+    statusid INTEGER,
+    versionguid TEXT,
+    createdby INTEGER,
+    createddate TEXT,
+    lastupdatedby INTEGER,
+    lastupdateddate TEXT,
+    tenantid INTEGER
+);

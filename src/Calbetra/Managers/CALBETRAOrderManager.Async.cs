@@ -196,7 +196,7 @@ namespace CALBETRA.Managers
                 }
                 if (requestTransaction.StartedLocal)
                     await arequest.CommitTransactionAsync("RejectClaimQuantityAsync");
-                return ActionResponse<OrderItem>.CreateErrorResponse("1", "Rejected Quantity Updated Successfully");
+                return ActionResponse<OrderItem>.CreateSuccessResponse("Rejected Quantity Updated Successfully", null);
             }
             finally
             {
