@@ -131,7 +131,7 @@ namespace Galmelio.Paybacks.Providers.ActionProviders
                     var audits = await paybackmanager.GetLoyaltyAuditByContactIdAndStockIdAsync(selectRequest, loyaltyContactId, stockResponse.Result.StockId);
                     if (audits.Result == null)
                     {
-                        return ActionResponse<ExpandoObject>.CreateErrorResponse("1", serialNumber + " Serial Number is  not belongs to this " + sapcin + " Contact");
+                        return ActionResponse<FormActionResponse>.CreateErrorResponse("1", serialNumber + " Serial Number is  not belongs to this " + sapcin + " Contact");
                     }
 
                     Dictionary<string, object> Values = new Dictionary<string, object>();
