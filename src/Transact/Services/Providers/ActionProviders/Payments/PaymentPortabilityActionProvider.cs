@@ -50,7 +50,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
             var branchId = long.Parse(request.Query["Branch"].ToString());
             dynamic totalAmount = null;
             var spanId = request.RequestId;
-            dynamic result = new ExpandoObject();
+            dynamic result = request.Data;
             List<DocParameter> paymentParameters = new List<DocParameter>();
 
             try
