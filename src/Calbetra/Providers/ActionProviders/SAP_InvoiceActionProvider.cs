@@ -247,7 +247,7 @@ namespace CALBETRA.Providers.ActionProviders
                             {
                                 if (dcitem.Result.Count == 0)
                                 {
-                                    return ActionResponse<FormActionResponse>.CreateErrorResponse("200", "Material Not Exist in " + req.OrderNo);
+                                    return ActionResponse<FormActionResponse>.CreateErrorResponse("200", "Material Not Exist in " + Invoice.OrderNo);
                                 }
                                 decimal qty = dcitem.Result[0].Out_DeliveredQty;
 
