@@ -222,7 +222,6 @@ namespace Galmelio.Transact.Orders.Enums
 
     public enum InventoryApplyType
     {
-        None = 0,
         OnOrder = 1,
         OnDc = 2
     }

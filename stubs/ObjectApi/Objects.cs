@@ -1,7 +1,5 @@
 // Stand-in for the Unibase/Galmelio host: the object API's requests and the objects its managers answer.
 using System.Data;
-using System.Globalization;
-using System.Reflection;
 using Unibase.Data;
 using Unibase.Data.Sql;
 using Unibase.Dependency;
@@ -63,25 +61,7 @@ namespace Unibase.Platform.Objects.Data
         {
             var db = DependencyConfig.Resolve<SqliteDbContext>();
             var table = db.Table(sql, parameters.Select(p => new Parameter(p.Name, p.Value)));
-            return table.Rows.Cast<DataRow>().Select(Map<T>).ToList();
-        }
-
-        private static T Map<T>(DataRow row) where T : new()
-        {
-            var item = new T();
-            foreach (DataColumn column in row.Table.Columns)
-            {
-                var property = typeof(T).GetProperty(column.ColumnName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
-                var value = row[column];
-                if (property == null || !property.CanWrite || value == DBNull.Value)
-                    continue;
-                var fromText = property.PropertyType.GetMethod("op_Implicit", new[] { typeof(string) });
-                if (fromText != null && fromText.ReturnType == property.PropertyType)
-                    property.SetValue(item, fromText.Invoke(null, new object[] { Convert.ToString(value, CultureInfo.InvariantCulture) }));
-                else
-                    property.SetValue(item, Repository.ConvertTo(value, property.PropertyType));
-            }
-            return item;
+            return table.Rows.Cast<DataRow>().Select(Repository.Map<T>).ToList();
         }
     }
 

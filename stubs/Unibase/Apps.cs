@@ -183,7 +183,6 @@ namespace Unibase.Platform.Analytics.Infos
     public partial class Report
     {
         public long ReportId { get; set; }
-        public string ReportName { get; set; }
         public string ReportSql { get; set; }
     }
 }
@@ -222,7 +221,7 @@ namespace Unibase.Platform.Analytics.Managers
     /// <summary>A report is SQL kept in a host table; the viewer filters its rows by the hidden parameters.</summary>
     public partial class ReportManager : BaseManager, IReportManager
     {
-        private static Select Reports() => new Select("unibase_reports").Columns("reportid", "reportname", "reportsql");
+        private static Select Reports() => new Select("unibase_reports").Columns("reportid", "reportsql");
 
         public Task<SelectResponse<Report>> GetReportAsync(SelectRequest request, string reportName) =>
             Task.FromResult(Single<Report>(Reports().Where("reportname", reportName)));

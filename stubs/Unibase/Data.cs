@@ -152,9 +152,7 @@ namespace Unibase.Data.Expressions
     public enum ExpOp
     {
         EQ,
-        NEQ,
-        LIKE,
-        IN
+        LIKE
     }
 
     /// <summary>A SQL condition with the parameters it names.</summary>

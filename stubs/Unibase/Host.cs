@@ -75,10 +75,6 @@ namespace Unibase.Security.Principal
     {
         public static event Action<AppIdentity> OnIdentityCreated;
 
-        public AppIdentity()
-        {
-        }
-
         public AppIdentity(string name, long userId)
         {
             Name = name;
@@ -115,14 +111,12 @@ namespace Unibase.Platform.Keys
 {
     public enum ModuleType
     {
-        Micro,
-        Core
+        Micro
     }
 
     public enum UniqueType
     {
-        ActionProvider,
-        App
+        ActionProvider
     }
 
     public partial class UniqueKey

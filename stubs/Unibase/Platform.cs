@@ -326,6 +326,9 @@ namespace Unibase.Platform.Data
                 return Convert.ToInt64(value) != 0;
             if (type == typeof(object))
                 return value;
+            var fromText = type.GetMethod("op_Implicit", new[] { typeof(string) });
+            if (fromText != null && fromText.ReturnType == type)
+                return fromText.Invoke(null, new object[] { Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture) });
             return Convert.ChangeType(value, type);
         }
     }
