@@ -252,7 +252,7 @@ namespace CALBETRA.Tests
 
             Assert.Equal("Dc Updated Sucessfully", (string)response["Message"]);
             Assert.Equal(dcItems, _host.Scalar("SELECT COUNT(*) FROM galmeliotransact_dcitems WHERE dcid = 1"));
-            Assert.Equal(delivered, Convert.ToInt32(_host.Scalar("SELECT deliveredqty FROM galmeliotransact_dcitems WHERE dcitemid = 501")));
+            Assert.Equal($"{delivered}|5", _host.Scalar("SELECT CAST(deliveredqty AS INTEGER) || '|' || branchid FROM galmeliotransact_dcitems WHERE dcitemid = 501"));
             Assert.Equal("INV-9|41|2024-05-05", _host.Scalar("SELECT refno || '|' || stageid || '|' || date(dcdate) FROM galmeliotransact_dcs WHERE dcid = 1"));
             Assert.Equal(orderStageAndStatus, _host.Scalar("SELECT stageid || '|' || statusid FROM galmeliotransact_orders WHERE orderid = 1"));
         }
@@ -260,14 +260,14 @@ namespace CALBETRA.Tests
         [Fact]
         public void CancelledDcVoidsThePurchaseDcOfTheInvoice()
         {
-            var response = Run(Dc, DcPayload, "INSERT INTO galmeliotransact_dcs (dcid, refno, dctypeid, installedappid, stageid, versionguid) VALUES (2, 'INV-9', 1, 2, 40, 'p');", "cancelled", "true");
+            var response = Run(Dc, DcPayload, "INSERT INTO galmeliotransact_dcs (dcid, refno, dctypeid, installedappid, stageid, versionguid) VALUES (2, 'INV-9', 2, 2, 40, 'p');", "cancelled", "true");
 
             Assert.Equal("Invoice Cancelled Successfully", (string)response["Message"]);
             Assert.Equal(42L, _host.Scalar("SELECT stageid FROM galmeliotransact_dcs WHERE dcid = 2"));
         }
 
         [Theory]
-        [InlineData("INSERT INTO galmeliotransact_dcs (refno, dctypeid) VALUES ('INV-9', 1);", null, null, "DC is already generated  with RefNo: INV-9")]
+        [InlineData("INSERT INTO galmeliotransact_dcs (refno, dctypeid) VALUES ('INV-9', 2);", null, null, "DC is already generated  with RefNo: INV-9")]
         [InlineData("", "cancelled", "true", "Dc is not generated yet with RefNo: INV-9 ")]
         [InlineData("UPDATE galmeliotransact_dcs SET refno = 'INV-8';", "orderno", "'DC-1'", "Invoice No : INV-9 not belongs to this Order No- DC-1")]
         [InlineData("UPDATE galmeliotransact_dcs SET refno = 'INV-9', stageid = 41;", "orderno", "'DC-1'", "Invoice already exist - INV-9")]

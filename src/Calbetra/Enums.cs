@@ -2,8 +2,8 @@ namespace CALBETRA.Enums
 {
     public enum DcType
     {
-        Purchase = 1,
-        Sales = 2
+        Purchase = 2,
+        Sales = 1
     }
 
     public enum StageStatus
