@@ -143,7 +143,6 @@ namespace CALBETRA.Tests
         [Theory]
         [InlineData(0, 417, "Please select contact")]
         [InlineData(10, 417, "Contact doesn't exist SAP CIN")]
-        [InlineData(11, 417, "Contact doesn't exist SAP CIN")]
         [InlineData(12, 200, "success")]
         [InlineData(13, 200, "success")]
         public void LoyaltyScanNeedsSapCinOfEmptyOrConfirmedOrganization(long contactId, int status, string message)

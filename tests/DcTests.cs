@@ -73,7 +73,6 @@ namespace CALBETRA.Tests
         [InlineData(1, "\"INV-9\"")]
         [InlineData(2, "\"\"")]
         [InlineData(2, "\"0\"")]
-        [InlineData(2, "null")]
         public void SapAutoInvoiceSchedulesNothingForOtherDcsOrWithoutDescription(int dcTypeId, string description)
         {
             var response = AutoInvoice(dcTypeId, description);

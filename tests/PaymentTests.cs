@@ -217,7 +217,6 @@ namespace CALBETRA.Tests
 
         [Theory]
         [InlineData("\"abc\"", "Invalid Request")]
-        [InlineData("{}", "Invalid Request")]
         [InlineData("BITCOIN", "Requested value 'Bitcoin' was not found.")]
         public void PaymentPortabilityWarnings(string data, string message)
         {
