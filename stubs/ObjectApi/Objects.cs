@@ -1,14 +1,10 @@
-// Stand-in for the Unibase/Galmelio host: the object API's requests and the objects its managers answer.
-using System.Data;
-using Unibase.Data;
-using Unibase.Data.Sql;
-using Unibase.Dependency;
+// Stand-in for the Unibase/Galmelio host: the object API's requests and objects. Nothing calls this API: it is here so that
+// CreatePayment in src/Managers/CALBETRAPaymentManager.cs, which nothing calls, compiles.
 using Unibase.Platform.Data;
 using Galmelio.Transact.Accounting.Requests;
 
 namespace Unibase.Platform.Objects.Data
 {
-    /// <summary>A select on objects: a filter object, the columns (nested for related objects), paging and sort.</summary>
     public partial class SelectRequest
     {
         public object Filter { get; set; }
@@ -21,51 +17,35 @@ namespace Unibase.Platform.Objects.Data
         public string EntityId { get; set; }
     }
 
-    /// <summary>The kinds of a journal allocation's value, as the objects store them.</summary>
     public static partial class ValueType
     {
         public const string Amount = "Amount";
         public const string Quantity = "Quantity";
     }
 
-    /// <summary>A copy of a request (same user, organisation and transaction) carrying its data.</summary>
     public partial class ObjectRequest<T> : ActionRequest
     {
-        public new T Data
-        {
-            get => base.Data is T data ? data : default;
-            set => base.Data = value;
-        }
     }
 
-    /// <summary>A reference to an object by its key; a key written as text converts to it.</summary>
     public partial class ObjectRef
     {
         public string _Id { get; set; }
 
-        public static implicit operator ObjectRef(string id) => id == null ? null : new ObjectRef { _Id = id };
+        public static implicit operator ObjectRef(string id) => throw new NotSupportedException();
 
-        public static explicit operator string(ObjectRef reference) => reference?._Id;
+        public static explicit operator string(ObjectRef reference) => throw new NotSupportedException();
     }
 
-    /// <summary>The request's texts by name; a name with no text for the user's language reads as itself.</summary>
     public partial class LocalizedStrings
     {
-        public string this[string name] => name;
+        public string this[string name] => throw new NotSupportedException();
     }
 
-    /// <summary>Plain SQL on the host's database, rows mapped to objects by column name, ignoring case.</summary>
     public partial class SqlReader
     {
-        public IEnumerable<T> ExecuteReader<T>(string sql, params (string Name, object Value)[] parameters) where T : new()
-        {
-            var db = DependencyConfig.Resolve<SqliteDbContext>();
-            var table = db.Table(sql, parameters.Select(p => new Parameter(p.Name, p.Value)));
-            return table.Rows.Cast<DataRow>().Select(Repository.Map<T>).ToList();
-        }
+        public IEnumerable<T> ExecuteReader<T>(string sql, params (string Name, object Value)[] parameters) => throw new NotSupportedException();
     }
 
-    /// <summary>An amount in the base and the transaction currency; read as a number it is the transaction amount.</summary>
     public partial class CurrencyAmount
     {
         public decimal BaseCurrAmount { get; set; }
@@ -73,9 +53,9 @@ namespace Unibase.Platform.Objects.Data
         public decimal TransCurrAmount { get; set; }
         public string TransCurrCode { get; set; }
 
-        public static implicit operator decimal(CurrencyAmount amount) => amount?.TransCurrAmount ?? 0;
+        public static implicit operator decimal(CurrencyAmount amount) => throw new NotSupportedException();
 
-        public static implicit operator CurrencyAmount(decimal amount) => new CurrencyAmount { BaseCurrAmount = amount, TransCurrAmount = amount };
+        public static implicit operator CurrencyAmount(decimal amount) => throw new NotSupportedException();
     }
 
     public partial class DocKeyObject
@@ -99,7 +79,6 @@ namespace Unibase.Platform.Objects.Data
         public string DocNo { get; set; }
     }
 
-    /// <summary>What a request to create an object through one of its forms carries besides the object.</summary>
     public partial class FormObjectRequest
     {
         public string MerchantId { get; set; }
@@ -163,7 +142,6 @@ namespace Unibase.Platform.Objects.Data
 
     public partial class VoucherObject
     {
-        public string Id { get; set; }
         public string Description { get; set; }
         public Account Account { get; set; }
         public long Date { get; set; }

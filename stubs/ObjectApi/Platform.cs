@@ -1,6 +1,5 @@
 // Stand-in for the Unibase/Galmelio host: the object API's members on requests, responses and the platform managers.
-using System.Globalization;
-using Unibase.Dependency;
+// Nothing calls this API: it is here so that CreatePayment in src/Managers/CALBETRAPaymentManager.cs, which nothing calls, compiles.
 using Unibase.Platform.Objects.Data;
 using ObjectSelectRequest = Unibase.Platform.Objects.Data.SelectRequest;
 
@@ -10,31 +9,13 @@ namespace Unibase.Platform.Data
     {
         public ObjectRef Org { get; set; }
         public ObjectRef User { get; set; }
-        public SqlReader Sql { get; } = new SqlReader();
-        public Dictionary<string, string> AdditionalHeaders { get; set; } = new Dictionary<string, string>();
-        public LocalizedStrings LocalizerString { get; set; } = new LocalizedStrings();
+        public SqlReader Sql { get; }
+        public Dictionary<string, string> AdditionalHeaders { get; set; }
+        public LocalizedStrings LocalizerString { get; set; }
 
-        /// <summary>The manager (or other service) registered for T.</summary>
-        public T Get<T>() => DependencyConfig.Resolve<T>();
+        public T Get<T>() => throw new NotSupportedException();
 
-        /// <summary>A request in this one's context (user, organisation, transaction, headers) carrying data.</summary>
-        public ObjectRequest<T> Copy<T>(T data)
-        {
-            return new ObjectRequest<T>
-            {
-                Identity = Identity,
-                Transaction = Transaction,
-                DisableEventLog = DisableEventLog,
-                RequestId = RequestId,
-                SubmitTime = SubmitTime,
-                Query = Query,
-                Org = Org,
-                User = User,
-                AdditionalHeaders = AdditionalHeaders,
-                LocalizerString = LocalizerString,
-                Data = data
-            };
-        }
+        public ObjectRequest<T> Copy<T>(T data) => throw new NotSupportedException();
     }
 
     public partial class ActionResponse<T>
@@ -50,7 +31,6 @@ namespace Unibase.Platform.Data
         public List<SelectColumn> Columns { get; set; }
     }
 
-    /// <summary>Sort of an object select: field name to order.</summary>
     public partial class Sortings : Dictionary<string, Unibase.Platform.Forms.Managers.Order>
     {
     }
@@ -68,23 +48,17 @@ namespace Unibase.Platform.Data
         PaymentValidationFailed
     }
 
-    /// <summary>Times as Unix timestamps in milliseconds (UTC).</summary>
     public static partial class TimeHelper
     {
-        public static long ConvertToTimestamp(DateTime time) => new DateTimeOffset(time.ToUniversalTime()).ToUnixTimeMilliseconds();
+        public static long ConvertToTimestamp(DateTime time) => throw new NotSupportedException();
 
-        /// <summary>The timestamp as a UTC date and time in round-trip ("o") format.</summary>
-        public static string ConvertToString(long timestamp) =>
-            DateTimeOffset.FromUnixTimeMilliseconds(timestamp).UtcDateTime.ToString("o", CultureInfo.InvariantCulture);
+        public static string ConvertToString(long timestamp) => throw new NotSupportedException();
     }
 
     public static partial class LogHelper
     {
-        /// <summary>Writes the exception, with the object it concerns, to the host's error log (standard error).</summary>
-        public static void LogException(Exception exception, string tag, string message, object orgId, object entityId, string entityType)
-        {
-            Console.Error.WriteLine($"[{tag}] {entityType} {entityId} (org {orgId}): {message ?? exception.Message}{Environment.NewLine}{exception}");
-        }
+        public static void LogException(Exception exception, string tag, string message, object orgId, object entityId, string entityType) =>
+            throw new NotSupportedException();
     }
 }
 
@@ -100,8 +74,7 @@ namespace Unibase.Platform.Forms.Managers
 
     public partial interface IFormManager
     {
-        Task<ActionResponse<List<FormObject>>> Select(ObjectRequest<ObjectSelectRequest> request) =>
-            Task.FromResult(new ActionResponse<List<FormObject>>(new List<FormObject>()));
+        Task<ActionResponse<List<FormObject>>> Select(ObjectRequest<ObjectSelectRequest> request) => throw new NotSupportedException();
     }
 }
 
@@ -111,8 +84,7 @@ namespace Unibase.Platform.Apps.Managers
 
     public partial interface IAppManager
     {
-        Task<ActionResponse<List<AppObject>>> Select(ObjectRequest<ObjectSelectRequest> request) =>
-            Task.FromResult(new ActionResponse<List<AppObject>>(new List<AppObject>()));
+        Task<ActionResponse<List<AppObject>>> Select(ObjectRequest<ObjectSelectRequest> request) => throw new NotSupportedException();
     }
 }
 
@@ -122,16 +94,12 @@ namespace Unibase.Platform.Series.Managers
 
     public partial interface ISeriesManager
     {
-        Task<ActionResponse<List<SeriesObject>>> SelectPaymentSeries(ObjectRequest<ObjectSelectRequest> request) =>
-            Task.FromResult(new ActionResponse<List<SeriesObject>>(new List<SeriesObject>()));
+        Task<ActionResponse<List<SeriesObject>>> SelectPaymentSeries(ObjectRequest<ObjectSelectRequest> request) => throw new NotSupportedException();
 
-        Task<ActionResponse<SeriesObject>> UpdatePaymentSeries(ObjectRequest<ObjectSelectRequest> request) =>
-            Task.FromResult(new ActionResponse<SeriesObject>(new SeriesObject { Id = request.Data.EntityId }));
+        Task<ActionResponse<SeriesObject>> UpdatePaymentSeries(ObjectRequest<ObjectSelectRequest> request) => throw new NotSupportedException();
 
-        Task<ActionResponse<List<SeriesObject>>> SelectVoucherSeries(ObjectRequest<ObjectSelectRequest> request) =>
-            Task.FromResult(new ActionResponse<List<SeriesObject>>(new List<SeriesObject>()));
+        Task<ActionResponse<List<SeriesObject>>> SelectVoucherSeries(ObjectRequest<ObjectSelectRequest> request) => throw new NotSupportedException();
 
-        Task<ActionResponse<SeriesObject>> UpdateVoucherSeries(ObjectRequest<ObjectSelectRequest> request) =>
-            Task.FromResult(new ActionResponse<SeriesObject>(new SeriesObject { Id = request.Data.EntityId }));
+        Task<ActionResponse<SeriesObject>> UpdateVoucherSeries(ObjectRequest<ObjectSelectRequest> request) => throw new NotSupportedException();
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Unibase/Galmelio host: the object API's payments, allocations, journals, vouchers and payment terms.
-using System.Net;
+// Nothing calls this API: it is here so that CreatePayment in src/Managers/CALBETRAPaymentManager.cs, which nothing calls, compiles.
 using Unibase.Platform.Data;
 using Unibase.Platform.Objects.Data;
 using ObjectSelectRequest = Unibase.Platform.Objects.Data.SelectRequest;
@@ -68,32 +68,18 @@ namespace Galmelio.Transact.Payments.Managers
 
     public static partial class PaymentOpHelper
     {
-        /// <summary>The next number under the key: the key, a dash and the UTC time in ticks.</summary>
-        public static string PaymentNumberInsertAutomatic(ActionRequest request, string key) => $"{key}-{DateTime.UtcNow.Ticks}";
+        public static string PaymentNumberInsertAutomatic(ActionRequest request, string key) => throw new NotSupportedException();
     }
 
     public partial interface IPaymentManager
     {
-        /// <summary>Answers Created with the payment as created: its number, also its document number.</summary>
-        Task<ActionResponse<PaymentInfo>> Create(ObjectRequest<PaymentRequest> request)
-        {
-            var payment = request.Data.Payment;
-            var info = new PaymentInfo
-            {
-                Number = payment.Number,
-                DocKey = new DocKeyObject { DocNo = payment.Number }
-            };
-            return Task.FromResult(new ActionResponse<PaymentInfo>(info) { Status = HttpStatusCode.Created });
-        }
+        Task<ActionResponse<PaymentInfo>> Create(ObjectRequest<PaymentRequest> request) => throw new NotSupportedException();
 
-        Task<ActionResponse<List<JournalAllocObject>>> SelectJournalAlloc(ObjectRequest<ObjectSelectRequest> request) =>
-            Task.FromResult(new ActionResponse<List<JournalAllocObject>>(new List<JournalAllocObject>()));
+        Task<ActionResponse<List<JournalAllocObject>>> SelectJournalAlloc(ObjectRequest<ObjectSelectRequest> request) => throw new NotSupportedException();
 
-        Task<ActionResponse<List<VoucherObject>>> SelectVoucher(ObjectRequest<ObjectSelectRequest> request) =>
-            Task.FromResult(new ActionResponse<List<VoucherObject>>(new List<VoucherObject>()));
+        Task<ActionResponse<List<VoucherObject>>> SelectVoucher(ObjectRequest<ObjectSelectRequest> request) => throw new NotSupportedException();
 
-        Task<ActionResponse<VoucherObject>> CreateVoucher(ObjectRequest<VoucherRequest> request) =>
-            Task.FromResult(new ActionResponse<VoucherObject>(request.Data.Voucher) { Status = HttpStatusCode.Created });
+        Task<ActionResponse<VoucherObject>> CreateVoucher(ObjectRequest<VoucherRequest> request) => throw new NotSupportedException();
     }
 }
 
@@ -106,8 +92,7 @@ namespace Galmelio.Transact.Invoices.Managers
 
     public partial interface IInvoiceManager
     {
-        Task<ActionResponse<List<AllocationObject>>> SelectAllocation(ObjectRequest<ObjectSelectRequest> request) =>
-            Task.FromResult(new ActionResponse<List<AllocationObject>>(new List<AllocationObject>()));
+        Task<ActionResponse<List<AllocationObject>>> SelectAllocation(ObjectRequest<ObjectSelectRequest> request) => throw new NotSupportedException();
     }
 }
 
@@ -126,26 +111,13 @@ namespace Galmelio.Transact.Accounting.Requests
         public ObjectRef PreferredCurrency { get; set; }
     }
 
-    /// <summary>A journal line of a voucher, made from a journal entry and its allocation.</summary>
     public partial class JournalRequest
     {
-        public JournalEntryObject Entry { get; set; }
-        public JournalAllocObject Allocation { get; set; }
-        public Galmelio.Transact.Payments.Requests.JournalType Type { get; set; }
-        public string MerchantId { get; set; }
         public decimal ExchangeRate { get; set; }
         public bool SameCurrency { get; set; }
 
-        public static JournalRequest MapToJournalRequestFromState(JournalEntryObject entry, JournalAllocObject allocation, Galmelio.Transact.Payments.Requests.JournalType type, string merchantId)
-        {
-            return new JournalRequest
-            {
-                Entry = entry,
-                Allocation = allocation,
-                Type = type,
-                MerchantId = merchantId
-            };
-        }
+        public static JournalRequest MapToJournalRequestFromState(JournalEntryObject entry, JournalAllocObject allocation, Galmelio.Transact.Payments.Requests.JournalType type, string merchantId) =>
+            throw new NotSupportedException();
     }
 
     public partial class VoucherRequest : FormObjectRequest
@@ -167,10 +139,8 @@ namespace Galmelio.Transact.Accounting.Managers
 
     public partial interface IPaymentTermManager
     {
-        Task<ActionResponse<List<PaymentTermObject>>> SelectPaymentTerm(ObjectRequest<ObjectSelectRequest> request) =>
-            Task.FromResult(new ActionResponse<List<PaymentTermObject>>(new List<PaymentTermObject>()));
+        Task<ActionResponse<List<PaymentTermObject>>> SelectPaymentTerm(ObjectRequest<ObjectSelectRequest> request) => throw new NotSupportedException();
 
-        Task<ActionResponse<PaymentTermObject>> UpdatePaymentTerm(ObjectRequest<PaymentTermRequest> request) =>
-            Task.FromResult(new ActionResponse<PaymentTermObject>(new PaymentTermObject { _Id = request.Data.EntityId, Payment = request.Data.Payment }));
+        Task<ActionResponse<PaymentTermObject>> UpdatePaymentTerm(ObjectRequest<PaymentTermRequest> request) => throw new NotSupportedException();
     }
 }
