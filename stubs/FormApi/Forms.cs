@@ -83,8 +83,6 @@ namespace Unibase.Platform.Forms.Infos
         public object Get(string name) =>
             TryGetValue(name, out var value) ? value : throw new KeyNotFoundException("The record has no column " + name);
 
-        public object Set(string name, object value) => this[name] = value;
-
         public DynamicMetaObject GetMetaObject(Expression parameter) => new Meta(parameter, this);
 
         private class Meta : DynamicMetaObject
@@ -99,9 +97,6 @@ namespace Unibase.Platform.Forms.Infos
 
             public override DynamicMetaObject BindGetMember(GetMemberBinder binder) =>
                 new DynamicMetaObject(Expression.Call(Self, nameof(Get), null, Expression.Constant(binder.Name)), TypeRestriction);
-
-            public override DynamicMetaObject BindSetMember(SetMemberBinder binder, DynamicMetaObject value) =>
-                new DynamicMetaObject(Expression.Call(Self, nameof(Set), null, Expression.Constant(binder.Name), Expression.Convert(value.Expression, typeof(object))), TypeRestriction);
         }
     }
 }

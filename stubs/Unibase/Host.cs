@@ -3,7 +3,6 @@ using System.Dynamic;
 using Newtonsoft.Json;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Requests;
-using Unibase.Platform.Keys;
 
 namespace Unibase.Dependency
 {
@@ -58,7 +57,6 @@ namespace Unibase.Providers
     public partial interface IStartupProvider
     {
         void Initialize();
-        Task InitializeAsync();
     }
 }
 
@@ -127,8 +125,6 @@ namespace Unibase.Platform.Keys
         }
 
         public string Key { get; }
-
-        public override string ToString() => Key;
     }
 }
 
@@ -149,7 +145,6 @@ namespace Unibase.Platform.Forms.Providers
 
     public enum FormActionType
     {
-        PreAction = 1,
         ActionBased = 3
     }
 
@@ -171,12 +166,8 @@ namespace Unibase.Platform.Forms.Providers
 
     public partial interface IFormActionProvider
     {
-        string ControllerClass { get; }
         string FormActionName { get; }
-        string Description { get; }
-        UniqueKey UniqueId { get; }
         int ActionType { get; }
-        List<UniqueKey> AppliedApps { get; }
         Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject);
     }
 
@@ -196,12 +187,7 @@ namespace Unibase.Platform.Forms.Providers
 
     public partial interface IScanActionProvider
     {
-        string Assembly { get; }
         string ScanActionName { get; }
-        string Description { get; }
-        UniqueKey UniqueId { get; }
-        int ActionType { get; }
-        List<UniqueKey> AppliedApps { get; }
         Task<SelectResponse<ScanActionResult>> ExecuteAsync(SelectRequest srequest, ScanActionObject obj);
     }
 }
