@@ -10,7 +10,6 @@ namespace Galmelio.Transact.Accounting.Enums
 {
     public enum JournalAllocType
     {
-        Invoice = 1,
         DueAgainstInvoice = 2
     }
 
@@ -22,13 +21,11 @@ namespace Galmelio.Transact.Accounting.Enums
 
     public enum JournalType
     {
-        Receipt = 1,
-        Payment = 2
+        Receipt = 1
     }
 
     public enum TransactionType
     {
-        Debit = 1,
         Credit = 2
     }
 
@@ -44,7 +41,6 @@ namespace Galmelio.Transact.Accounting.Infos
     {
         public long Id { get; set; }
         public long LedgerId { get; set; }
-        public string LedgerName { get; set; }
     }
 
     public partial class Journal
@@ -67,7 +63,6 @@ namespace Galmelio.Transact.Accounting.Infos
     public partial class PaymentTerm
     {
         public long PaymentTermId { get; set; }
-        public string PaymentTermName { get; set; }
         public int DueDays { get; set; }
         public bool ApplyOnAmount { get; set; }
     }
@@ -150,7 +145,7 @@ namespace Galmelio.Transact.Accounting.Managers
 
     public partial class LedgerManager : BaseManager, ILedgerManager
     {
-        private static Select Ledgers() => new Select("galmeliotransact_ledgers").Columns("ledgerid AS id", "ledgerid", "ledgername", "ledgername AS name", "contactid");
+        private static Select Ledgers() => new Select("galmeliotransact_ledgers").Columns("ledgerid AS id", "ledgerid", "ledgername AS name", "contactid");
 
         public Task<SelectResponse<Ledger>> GetLedgerByContactIdAsync(SelectRequest request, long contactId) => Task.FromResult(Single<Ledger>(Ledgers().Where("contactid", contactId)));
 
@@ -196,7 +191,7 @@ namespace Galmelio.Transact.Accounting.Managers
     public partial class PaymentTermManager : BaseManager, IPaymentTermManager
     {
         private static Select Terms() => new Select("galmeliotransact_paymentterms")
-            .Columns("galmeliotransact_paymentterms.paymenttermid", "paymenttermname", "duedays", "applyonamount");
+            .Columns("galmeliotransact_paymentterms.paymenttermid", "duedays", "applyonamount");
 
         public Task<SelectResponse<PaymentTerm>> GetPaymentTermAsync(SelectRequest request, long paymentTermId) =>
             Task.FromResult(Single<PaymentTerm>(Terms().Where("galmeliotransact_paymentterms.paymenttermid", paymentTermId)));
@@ -224,13 +219,11 @@ namespace Galmelio.Transact.Invoices.Enums
 {
     public enum InvoiceType
     {
-        SalesInvoice = 1,
-        PurchaseInvoice = 2
+        SalesInvoice = 1
     }
 
     public enum InvoiceMode
     {
-        CashInvoice = 1,
         CreditInvoice = 2
     }
 }
@@ -309,8 +302,7 @@ namespace Galmelio.Transact.Invoices.Infos
     {
         public enum Property
         {
-            InvoiceId,
-            InvoiceNo
+            InvoiceId
         }
 
         public long InvoiceId { get; set; }
@@ -351,7 +343,6 @@ namespace Galmelio.Transact.Invoices.Infos
     {
         public enum Property
         {
-            InvoiceItemId,
             RowNo
         }
 

@@ -25,7 +25,6 @@ namespace Galmelio.Transact.Inventory.Infos
 
     public partial class Lob
     {
-        public long LobId { get; set; }
         public string LobName { get; set; }
     }
 
@@ -54,8 +53,6 @@ namespace Galmelio.Transact.Inventory.Infos
     public partial class DcItem
     {
         public long DcItemId { get; set; }
-        public long DcId { get; set; }
-        public long ItemId { get; set; }
         public long OrderItemId { get; set; }
         public long OrderId { get; set; }
         public decimal DeliveredQty { get; set; }
@@ -123,7 +120,7 @@ namespace Galmelio.Transact.Inventory.Managers
     public partial class LobManager : BaseManager, ILobManager
     {
         public Task<SelectResponse<Lob>> GetLobAsync(SelectRequest request, long lobId) =>
-            Task.FromResult(Single<Lob>(new Select("galmeliotransact_lobs").Columns("lobid", "lobname").Where("lobid", lobId)));
+            Task.FromResult(Single<Lob>(new Select("galmeliotransact_lobs").Columns("lobname").Where("lobid", lobId)));
     }
 
     public partial interface IDcManager : IManager
@@ -150,7 +147,7 @@ namespace Galmelio.Transact.Inventory.Managers
             .LeftOuterJoin("unibase_stagestatus", Exp.EqColumns("unibase_stagestatus.stagestatusid", "unibase_stages.stagestatusid"));
 
         private static Select DcItems() => new Select("galmeliotransact_dcitems")
-            .Columns("dcitemid", "dcid", "itemid", "orderitemid", "orderid", "deliveredqty", "deliveredqty AS out_deliveredqty", "damagedqty", "mrpid", "mrp", "batchid");
+            .Columns("dcitemid", "orderitemid", "orderid", "deliveredqty", "deliveredqty AS out_deliveredqty", "damagedqty", "mrpid", "mrp", "batchid");
 
         public Task<SelectResponse<Stock>> GetStockbySerialNoAsync(SelectRequest request, string serialNo, long itemId = 0, long branchId = 0) =>
             Task.FromResult(Single<Stock>(new Select("galmeliotransact_stocks").Columns("stockid", "stockstatusid").Where("serialno", serialNo)));
@@ -216,8 +213,7 @@ namespace Galmelio.Transact.Orders.Enums
 {
     public enum OrderType
     {
-        SalesOrder = 1,
-        PurchaseOrder = 2
+        SalesOrder = 1
     }
 
     public enum InventoryApplyType
@@ -252,7 +248,6 @@ namespace Galmelio.Transact.Orders.Infos
 
     public partial class OrderItem
     {
-        public long OrderItemId { get; set; }
         public long OrderId { get; set; }
         public long ItemId { get; set; }
         public long PriceListId { get; set; }
@@ -341,7 +336,7 @@ namespace Galmelio.Transact.Orders.Managers
             .LeftOuterJoin("unibase_stagestatus", Exp.EqColumns("unibase_stagestatus.stagestatusid", "unibase_stages.stagestatusid"));
 
         private static Select OrderItems() => new Select("galmeliotransact_orderitems")
-            .Columns("orderitemid", "orderid", "itemid", "pricelistid", "quantity", "packs", "packcount", "packsize", "unitprice", "rowtotal", "discountvalue", "discountpercent", "exchangedc");
+            .Columns("orderid", "itemid", "pricelistid", "quantity", "packs", "packcount", "packsize", "unitprice", "rowtotal", "discountvalue", "discountpercent", "exchangedc");
 
         public Task<SelectResponse<Order>> GetOrderAsync(SelectRequest request, long orderId) =>
             Task.FromResult(Single<Order>(Orders().Where("galmeliotransact_orders.orderid", orderId)));
@@ -443,13 +438,11 @@ namespace Galmelio.Transact.Offers
 
     public partial class TagItem
     {
-        public long TagId { get; set; }
         public long RefId { get; set; }
     }
 
     public partial class PlanItem
     {
-        public long PlanItemId { get; set; }
     }
 }
 
@@ -467,7 +460,7 @@ namespace Galmelio.Transact.Offers.Managers
             Task.FromResult(Single<TagCategory>(new Select("unibasecmn_tagcategories").Columns("tagcategoryid").Where("name", name)));
 
         public Task<SelectResponse<List<TagItem>>> GetTagItemsAsync(SelectRequest request, long tagId, long tagCategoryId) =>
-            Task.FromResult(List<TagItem>(new Select("unibasecmn_tagitems").Columns("tagid", "refid").Where("tagid", tagId).Where("tagcategoryid", tagCategoryId)));
+            Task.FromResult(List<TagItem>(new Select("unibasecmn_tagitems").Columns("refid").Where("tagid", tagId).Where("tagcategoryid", tagCategoryId)));
     }
 
     public partial interface IOfferManager : IManager
@@ -478,7 +471,7 @@ namespace Galmelio.Transact.Offers.Managers
     public partial class OfferManager : BaseManager, IOfferManager
     {
         public Task<SelectResponse<PlanItem>> GetPlanItemAsync(SelectRequest request, long planId, long itemId) =>
-            Task.FromResult(Single<PlanItem>(new Select("galmeliotransact_planitems").Columns("planitemid").Where("planid", planId).Where("itemid", itemId)));
+            Task.FromResult(Single<PlanItem>(new Select("galmeliotransact_planitems").Where("planid", planId).Where("itemid", itemId)));
     }
 }
 
