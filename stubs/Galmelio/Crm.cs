@@ -8,8 +8,6 @@ namespace Galmelio.CRM.Contacts.Infos
 {
     public partial class Contact
     {
-        public long ContactId { get; set; }
-        public string ContactName { get; set; }
         public string FullName { get; set; }
         public string CIN { get; set; }
         public long OrganizationId { get; set; }
@@ -17,7 +15,6 @@ namespace Galmelio.CRM.Contacts.Infos
 
     public partial class OrgContact
     {
-        public long OrgContactId { get; set; }
         public long OrgId { get; set; }
         public long OrganizationId { get; set; }
     }
@@ -32,7 +29,6 @@ namespace Galmelio.CRM.Orgs.Infos
 {
     public partial class Organization
     {
-        public long OrganizationId { get; set; }
         public string OrganizationName { get; set; }
         public long DefaultOrgContactId { get; set; }
         public long InstalledAppId { get; set; }
@@ -56,7 +52,7 @@ namespace Galmelio.CRM.Contacts.Managers
     public partial class ContactManager : BaseManager, IContactManager
     {
         private static Select Contacts() => new Select("galmeliocrm_contacts")
-            .Columns("galmeliocrm_contacts.contactid", "galmeliocrm_contacts.contactname", "galmeliocrm_contacts.contactname AS fullname", "galmeliocrm_contacts.cin", "galmeliocrm_orgcontacts.orgid AS organizationid")
+            .Columns("galmeliocrm_contacts.contactname AS fullname", "galmeliocrm_contacts.cin", "galmeliocrm_orgcontacts.orgid AS organizationid")
             .LeftOuterJoin("galmeliocrm_orgcontacts", Exp.EqColumns("galmeliocrm_orgcontacts.orgcontactid", "galmeliocrm_contacts.contactid"));
 
         public Task<SelectResponse<Contact>> GetContactAsync(SelectRequest request, long contactId) =>
@@ -82,7 +78,7 @@ namespace Galmelio.CRM.Contacts.Managers
     public partial class OrganizationManager : BaseManager, IOrganizationManager
     {
         public static Select Query() => new Select("galmeliocrm_organizations")
-            .Columns("galmeliocrm_organizations.organizationid", "galmeliocrm_contacts.contactname AS organizationname", "galmeliocrm_organizations.defaultorgcontactid", "galmeliocrm_organizations.installedappid")
+            .Columns("galmeliocrm_contacts.contactname AS organizationname", "galmeliocrm_organizations.defaultorgcontactid", "galmeliocrm_organizations.installedappid")
             .InnerJoin("galmeliocrm_contacts", Exp.EqColumns("galmeliocrm_contacts.contactid", "galmeliocrm_organizations.organizationid"));
 
         public Task<SelectResponse<Organization>> GetOrganizationAsync(SelectRequest request, long organizationId) =>
@@ -97,7 +93,7 @@ namespace Galmelio.CRM.Contacts.Managers
     public partial class OrgContactManager : BaseManager, IOrgContactManager
     {
         public Task<SelectResponse<OrgContact>> GetOrgContactAsync(SelectRequest request, long orgContactId) =>
-            Task.FromResult(Single<OrgContact>(new Select("galmeliocrm_orgcontacts").Columns("orgcontactid", "orgid", "orgid AS organizationid").Where("orgcontactid", orgContactId)));
+            Task.FromResult(Single<OrgContact>(new Select("galmeliocrm_orgcontacts").Columns("orgid", "orgid AS organizationid").Where("orgcontactid", orgContactId)));
     }
 }
 
@@ -106,7 +102,6 @@ namespace Galmelio.CRM.Places.Infos
     public partial class Address
     {
         public long ContactAddressId { get; set; }
-        public long ContactId { get; set; }
         public string AddressName { get; set; }
     }
 }
@@ -123,7 +118,7 @@ namespace Galmelio.CRM.Places.Managers
 
     public partial class AddressManager : BaseManager, IAddressManager
     {
-        private static Select Addresses(long contactId) => new Select("galmeliocrm_contactaddress").Columns("contactaddressid", "contactid", "addressname").Where("contactid", contactId);
+        private static Select Addresses(long contactId) => new Select("galmeliocrm_contactaddress").Columns("contactaddressid", "addressname").Where("contactid", contactId);
 
         public Task<SelectResponse<List<Address>>> GetAddressesByContactIdAsync(SelectRequest request, long contactId) =>
             Task.FromResult(List<Address>(Addresses(contactId)));
