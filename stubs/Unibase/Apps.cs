@@ -14,7 +14,6 @@ namespace Unibase.Platform.Apps.Infos
     public partial class InstalledApp
     {
         public long InstalledAppId { get; set; }
-        public string AppName { get; set; }
         public string TableName { get; set; }
     }
 
@@ -49,7 +48,7 @@ namespace Unibase.Platform.Apps.Managers
     public partial class AppManager : BaseManager, IAppManager
     {
         public static SelectResponse<InstalledApp> App(string column, object value) =>
-            Single<InstalledApp>(new Select("unibase_installedapps").Columns("installedappid", "appname", "tablename").Where(column, value));
+            Single<InstalledApp>(new Select("unibase_installedapps").Columns("installedappid", "tablename").Where(column, value));
 
         public Task<SelectResponse<InstalledApp>> GetInstalledAppAsync(SelectRequest request, string appName) => Task.FromResult(App("appname", appName));
     }
@@ -173,7 +172,6 @@ namespace Unibase.Platform.Series.Options
 
     public enum SeriesType
     {
-        Journal = 1,
         Payment = 2
     }
 }

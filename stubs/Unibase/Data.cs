@@ -140,8 +140,7 @@ namespace Unibase.Data.Enums
 
     public enum SortOrder
     {
-        Asc,
-        Desc
+        Asc
     }
 }
 
@@ -210,8 +209,6 @@ namespace Unibase.Data.Expressions
                 return left;
             return new Exp("(" + left.Sql + ") AND (" + right.Sql + ")", left.Parameters.Concat(right.Parameters).ToList());
         }
-
-        public override string ToString() => Sql;
     }
 }
 
@@ -222,13 +219,11 @@ namespace Unibase.Data.Sorting
         public Sort(string column, SortOrder order = SortOrder.Asc)
         {
             Column = column;
-            Order = order;
         }
 
         public string Column { get; }
-        public SortOrder Order { get; }
 
-        public override string ToString() => Column + (Order == SortOrder.Desc ? " DESC" : " ASC");
+        public override string ToString() => Column + " ASC";
     }
 
     public partial class SortList : List<Sort>
