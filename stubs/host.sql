@@ -2,10 +2,10 @@
 CREATE TABLE IF NOT EXISTS unibase_installedapps (installedappid INTEGER PRIMARY KEY, appname TEXT, tablename TEXT);
 CREATE TABLE IF NOT EXISTS unibase_stagestatus (stagestatusid INTEGER PRIMARY KEY, stagestatusname TEXT, refstatusid INT);
 CREATE TABLE IF NOT EXISTS unibase_stages (stageid INTEGER PRIMARY KEY, stagename TEXT, stagestatusid INTEGER, installedappid INTEGER, stageindex INT);
-CREATE TABLE IF NOT EXISTS unibase_series (seriesid INTEGER PRIMARY KEY, seriesname TEXT, installedappid INTEGER, isactive BOOLEAN);
+CREATE TABLE IF NOT EXISTS unibase_series (seriesid INTEGER PRIMARY KEY, installedappid INTEGER, isactive BOOLEAN);
 CREATE TABLE IF NOT EXISTS unibase_seriessettings (seriessettingid INTEGER PRIMARY KEY, seriestype INT, settingindex INT, ledgerid INTEGER);
 CREATE TABLE IF NOT EXISTS unibase_reports (reportid INTEGER PRIMARY KEY, reportname TEXT, reportsql TEXT);
-CREATE TABLE IF NOT EXISTS unibase_integrationservices (serviceid INTEGER PRIMARY KEY, servicecode TEXT, url TEXT);
+CREATE TABLE IF NOT EXISTS unibase_integrationservices (serviceid INTEGER PRIMARY KEY, servicecode TEXT);
 CREATE TABLE IF NOT EXISTS unibase_integrationrequests (requestid INTEGER PRIMARY KEY, servicecode TEXT, payload TEXT, createddate DATETIME);
 CREATE TABLE IF NOT EXISTS unibase_tasks (taskid INTEGER PRIMARY KEY, taskname TEXT, installedappid INTEGER, createddate DATETIME);
 CREATE TABLE IF NOT EXISTS unibase_apilogs (apilogid INTEGER PRIMARY KEY, statuscode INT, apitypeid INT, apiname TEXT, logsourceid INT, isnew BOOLEAN, totalcount INT,
@@ -28,7 +28,7 @@ CREATE TABLE IF NOT EXISTS galmeliocrm_states (stateid INTEGER PRIMARY KEY, stat
 CREATE TABLE IF NOT EXISTS galmeliocrm_cities (cityid INTEGER PRIMARY KEY, cityname TEXT);
 CREATE TABLE IF NOT EXISTS galmeliocrm_contactaddress (contactaddressid INTEGER PRIMARY KEY, contactid INTEGER, addressname TEXT, stateid INTEGER, cityid INTEGER);
 CREATE TABLE IF NOT EXISTS galmeliocrm_salesmanagers (salesmanagerid INTEGER PRIMARY KEY, lobid INTEGER, contactaddressid INTEGER, employeeid INTEGER);
-CREATE TABLE IF NOT EXISTS galmeliocrm_branches (branchid INTEGER PRIMARY KEY, branchname TEXT, branchcode TEXT, shortcode TEXT, companyid INTEGER, branchtypeid INT,
+CREATE TABLE IF NOT EXISTS galmeliocrm_branches (branchid INTEGER PRIMARY KEY, branchcode TEXT, shortcode TEXT, companyid INTEGER, branchtypeid INT,
     defaultwarehouseid INTEGER);
 
 CREATE TABLE IF NOT EXISTS galmeliotransact_lobs (lobid INTEGER PRIMARY KEY, lobname TEXT);
@@ -123,8 +123,7 @@ CREATE TABLE IF NOT EXISTS galmeliotransact_products (
     productid INTEGER PRIMARY KEY,
     productname TEXT,
     tagname TEXT,
-    ownerid INTEGER,
-    statusid INTEGER
+    ownerid INTEGER
 );
 
 CREATE TABLE IF NOT EXISTS unibase_taxrules (

@@ -43,8 +43,8 @@ namespace CALBETRA.Tests
             INSERT INTO galmeliocrm_contacts (contactid, contactname) VALUES (100, 'Acme Tyres'), (101, 'Ravi');
             INSERT INTO galmeliocrm_organizations (organizationid, defaultorgcontactid) VALUES (100, 101);
             INSERT INTO galmeliocrm_contactaddress (contactaddressid, contactid, addressname) VALUES (201, 100, 'Chennai');
-            INSERT INTO galmeliocrm_branches (branchid, branchname, branchcode, shortcode, companyid, branchtypeid, defaultwarehouseid)
-                VALUES (5, 'Plant', 'B01', 'P1', 1, 2, 9), (6, 'Depot', 'B02', 'D2', 2, 1, 0);
+            INSERT INTO galmeliocrm_branches (branchid, branchcode, shortcode, companyid, branchtypeid, defaultwarehouseid)
+                VALUES (5, 'B01', 'P1', 1, 2, 9), (6, 'B02', 'D2', 2, 1, 0);
             INSERT INTO galmeliotransact_lobs VALUES (7, 'Tyres'), (8, 'Tubes');
             INSERT INTO galmeliotransact_items (itemid, itemname, sku, lobid, pricelistid, packcount, packsize)
                 VALUES (11, 'Tyre A', 'SKU1', 7, 3, 2, 5), (12, 'Tyre B', 'SKU2', 7, 3, 1, 1), (13, 'Tube', 'SKU3', 8, 3, 0, 0);
@@ -52,7 +52,7 @@ namespace CALBETRA.Tests
             INSERT INTO galmeliocrm_salesmanagers (lobid, contactaddressid, employeeid) VALUES (7, 201, 55);
             INSERT INTO galmeliotransact_paymentterms VALUES (1, 'Immediate', 0, 0, 1), (2, 'Net 30', 30, 0, 0);
             INSERT INTO galmeliotransact_orgpaymentterms (organizationid, lobid, paymenttermid) VALUES (100, 7, 2);
-            INSERT INTO unibase_series VALUES (30, 'DC', 2, 1);
+            INSERT INTO unibase_series VALUES (30, 2, 1);
             INSERT INTO galmeliotransact_seriessettings (lobid, branchid, installedappid, seriesid) VALUES (7, 5, 2, 31);
             INSERT INTO galmeliotransact_orders (orderid, orderno, organizationid, orgcontactid, salespersonid, lobid, installedappid, stageid, versionguid)
                 VALUES (1, 'SO-1', 100, 101, 56, 7, 3, 50, 'og');
