@@ -121,10 +121,7 @@ namespace Unibase.Platform.Keys
     {
         public UniqueKey(string company, ModuleType moduleType, string module, string app, UniqueType type, string name)
         {
-            Key = string.Join("_", company, moduleType, module, app, type, name);
         }
-
-        public string Key { get; }
     }
 }
 
