@@ -140,11 +140,11 @@ namespace CALBETRA.Managers
                 bentity.Add("statusid", 1);
                 bentity.Add("referenceid", RID);
                 bentity.Add("customerreferencenumber", CRN);
-                bentity.Add("paymentchecksum", CKSplain);
+                bentity.Add("paymentchecksum", CKSplain.Replace("YOUR_CHECKSUM_KEY", ""));
                 bentity.Add("paymentcsk", CKS);
                 bentity.Add("paymentplaintext", Input_2);
                 bentity.Add("paymentiparameter", PaymentRequest);
-                bentity.Add("enquarychecksum", CKSPaymentEnquiryplain);
+                bentity.Add("enquarychecksum", CKSPaymentEnquiryplain.Replace("YOUR_CHECKSUM_KEY", ""));
                 bentity.Add("enquarycsk", CKSPaymentEnquiry);
                 bentity.Add("enquaryplaintext", InputPaymentEnquiry);
                 bentity.Add("enquaryiparameter", PaymentEnquiry);

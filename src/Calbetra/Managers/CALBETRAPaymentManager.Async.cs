@@ -44,10 +44,10 @@ namespace CALBETRA.Managers
             await Task.Delay(0);
             byte[] keyArray = Encoding.ASCII.GetBytes(Key);
             byte[] toEncryptArray = Encoding.ASCII.GetBytes(plainText);
-            Aes aesAlg = System.Security.Cryptography.Aes.Create("AES");
+            using Aes aesAlg = System.Security.Cryptography.Aes.Create("AES");
             aesAlg.Mode = CipherMode.ECB;
             aesAlg.Key = keyArray;
-            ICryptoTransform cTransform = aesAlg.CreateEncryptor();
+            using ICryptoTransform cTransform = aesAlg.CreateEncryptor();
             byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
             return Convert.ToBase64String(resultArray, 0, resultArray.Length);
         }
@@ -71,10 +71,10 @@ namespace CALBETRA.Managers
             await Task.Delay(0);
             byte[] keyArray = Encoding.ASCII.GetBytes(Key);
             byte[] toEncryptArray = Encoding.ASCII.GetBytes(PlainText);
-            Aes aesAlg = System.Security.Cryptography.Aes.Create("AES");
+            using Aes aesAlg = System.Security.Cryptography.Aes.Create("AES");
             aesAlg.Mode = CipherMode.ECB;
             aesAlg.Key = keyArray;
-            ICryptoTransform cTransform = aesAlg.CreateEncryptor();
+            using ICryptoTransform cTransform = aesAlg.CreateEncryptor();
             byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
             return Convert.ToBase64String(resultArray, 0, resultArray.Length);
         }
@@ -113,10 +113,10 @@ namespace CALBETRA.Managers
             string idecode = HttpUtility.UrlDecode(i);
             byte[] keyArray = System.Text.Encoding.UTF8.GetBytes(key);
             byte[] toEncryptArray = Convert.FromBase64String(idecode.Replace(' ', '+'));
-            RijndaelManaged rDel = new RijndaelManaged();
+            using RijndaelManaged rDel = new RijndaelManaged();
             rDel.Key = keyArray;
             rDel.Mode = CipherMode.ECB;
-            ICryptoTransform cTransform = rDel.CreateDecryptor();
+            using ICryptoTransform cTransform = rDel.CreateDecryptor();
             byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
             var decrypted = UTF8Encoding.UTF8.GetString(resultArray).ToString();
             return ActionResponse.CreateSuccessResponse("", decrypted);
@@ -146,6 +146,9 @@ namespace CALBETRA.Managers
             int STC = Convert.ToInt32(((IDictionary<String, Object>)TObj)["STC"].ToString());
             decimal VER = Convert.ToDecimal(((IDictionary<String, Object>)TObj)["VER"].ToString());
             DateTime TET = !string.IsNullOrEmpty(((IDictionary<String, Object>)TObj)["TET"].ToString()) ? Convert.ToDateTime(((IDictionary<String, Object>)TObj)["TET"].ToString()) : Convert.ToDateTime(DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss"));
+            var CKS = ((IDictionary<String, Object>)TObj)["CKS"].ToString();
+            if (CKS != await ComputeSha256Hash("YOUR_MERCHANT_ID" + RID + TRN + STC + RMK + "YOUR_CHECKSUM_KEY"))
+                return ActionResponse.CreateErrorResponse("417", "Invalid checksum");
             int statusMessage = 0;
             if (RMK == "success")
             {
@@ -179,7 +182,7 @@ namespace CALBETRA.Managers
             ActionResponse response = await _repository.ExecuteAsync(arequest, update);
 
 
-            if (response.Status == ResponseStatus.Success)
+            if (response.Status == ResponseStatus.Success && statusMessage == 1)
             {
                 var select = new Select()
                     .AllColumns()
@@ -191,6 +194,8 @@ namespace CALBETRA.Managers
                 if (dt.Rows.Count > 0)
                 {
                     ActionResponse res = await SavePaymentByGateWay(arequest, dt);
+                    if (res.Status != ResponseStatus.Success)
+                        return res;
                 }
             }
 
@@ -274,6 +279,7 @@ namespace CALBETRA.Managers
                 if (PaymentInoicedata.Status == ResponseStatus.Failure)
                 {
                     if (requestTrans.StartedLocal) await arequest.RollbackTransactionAsync();
+                    updateStage = ActionResponse.CreateErrorResponse(PaymentInoicedata.Code, PaymentInoicedata.Message);
                 }
                 /// Optional
                 if (PaymentInoicedata.Status == ResponseStatus.Success)
@@ -286,8 +292,8 @@ namespace CALBETRA.Managers
                 {
                     if (requestTrans.StartedLocal) await arequest.CommitTransactionAsync();
                 }
+                return updateStage;
             }
-            return null;
         }
 
         #endregion
