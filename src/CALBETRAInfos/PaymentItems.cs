@@ -39,15 +39,15 @@ namespace CALBETRA.Infos
         {
 
             SortList sorts = new SortList();
-            sorts.Add(new Sort("sprlpaymentitemid"));
+            sorts.Add(new Sort("calbetrapaymentitemid"));
             return sorts;
         }
 
         public override Select GetQuery()
         {
             string[] columns = new string[]{
-          "galmeliotransact_sprlpaymentitems.sprlpaymentitemid",
-          "galmeliotransact_sprlpaymentitems.sprlpaymentid",
+          "galmeliotransact_sprlpaymentitems.sprlpaymentitemid as calbetrapaymentitemid",
+          "galmeliotransact_sprlpaymentitems.sprlpaymentid as calbetrapaymentid",
           "galmeliotransact_sprlpaymentitems.invoiceid",
           "galmeliotransact_sprlpaymentitems.paymentterm",
           "galmeliotransact_sprlpaymentitems.paymentamount",

@@ -73,6 +73,7 @@ namespace CALBETRA.Managers
                     Int64 enterpriseContactId = 0;
                     Int64 SellerContactId = 0;
                     duesComponentData = await GetDuesComponentDataAsync(srequest, paymentReq.InvoiceIds);
+                    enterpriseContactId = (await _invoiceManager.GetInvoiceAsync(srequest, paymentReq.InvoiceIds[0])).Result?.ContactId ?? 0;
                     #endregion
 
                     Int64 SeriedId = 0;
