@@ -91,12 +91,12 @@ namespace Galmelio.Transact.Payments.ActionProviders
                     x.RefNo = x.RefNo;
                     x.PaymentId = x.PaymentId;
 
-                    x.PaymentAmount = Convert.ToDecimal(totalAmount);
+                    x.PaymentAmount = x.PaymentAmount != 0 ? x.PaymentAmount : Convert.ToDecimal(totalAmount);
                     x.RefDate = Convert.ToDateTime(x.PortabilityRefDate);
                     x.IsIntegrationData = true;
                     if (x.PaymentModeId == 2) //cheque/DD
                     {
-                        x.ChequeDate = Convert.ToDateTime(x.PortabilityChequeDate);
+                        x.ChequeDate = string.IsNullOrEmpty(x.PortabilityChequeDate) ? null : Convert.ToDateTime(x.PortabilityChequeDate);
                         if (x.ChequeDate.ToString() == "")
                         {
                             var date = DateTime.Now;
@@ -123,6 +123,8 @@ namespace Galmelio.Transact.Payments.ActionProviders
                     }
                     return x;
                 });
+                if (flag != 0)
+                    return new ActionResponse<FormActionResponse>(response) { ActionResponseType = ActionResponseType.Warning, Messages = new List<string>() { "Invalid Cheque Details" } };
                 #endregion
                 #region paymentAllocation
                 List<JournalAlloc> journalAllocations = new List<JournalAlloc>();
