@@ -195,7 +195,7 @@ internal partial class CALBETRAPaymentManager : BaseManager, ISPRLPaymentManager
             }
 
             var validatedAllocation = from alloc in allocRequestRes.Result
-                                      where alloc.AmountDue >= decimal.Zero
+                                      where alloc.AmountDue > decimal.Zero
                                       select alloc;
 
             if (validatedAllocation.Any())
@@ -235,7 +235,7 @@ internal partial class CALBETRAPaymentManager : BaseManager, ISPRLPaymentManager
                     AdditionalHeaders = request.AdditionalHeaders
                 };
 
-                foreach (var alloc in allocRequestRes.Result)
+                foreach (var alloc in validatedAllocation)
                 {
                     var finalAlloc = new InlineAllocation()
                     {
