@@ -23,8 +23,8 @@ namespace CALBETRA.Tests
                 INSERT INTO Forms (Name, DBTableName) VALUES ('Galmelio_Extension_Transact_Receipt_App_Receipt_CreateForm', 'galmeliotransact_payments');
                 INSERT INTO galmeliotransact_paymentterms (paymenttermid, paymenttermname, duedays, applyonamount) VALUES (1, 'Net 30', 30, 0);
                 INSERT INTO galmeliotransact_paymenttermitems (paymenttermid, fromdays, todays, duetypeid, latefee, latetenure, enableaging) VALUES ({paymentTermItem});
-                INSERT INTO galmeliotransact_journals (journalid, journalno, journaldate, paymenttermid, totalamount, paidamount, clearanceamount, assessableamount, paymentstatusid)
-                    VALUES (101, 'INV-101', date('now', 'localtime', '-5 days'), 1, 1000, 100, 0, 800, 1), (102, 'INV-102', date('now', 'localtime', '-20 days'), 1, 500, 0, 0, 400, 1);
+                INSERT INTO galmeliotransact_journals (journalid, journalno, journaldate, contactid, paymenttermid, totalamount, paidamount, clearanceamount, assessableamount, paymentstatusid)
+                    VALUES (101, 'INV-101', date('now', 'localtime', '-5 days'), 10, 1, 1000, 100, 0, 800, 1), (102, 'INV-102', date('now', 'localtime', '-20 days'), 10, 1, 500, 0, 0, 400, 1);
                 INSERT INTO galmeliotransact_journalallocs (journalid, alloctypeid, debit, credit) VALUES (101, 1, 1000, 0), (102, 1, 500, 0);
                 """);
         }
@@ -73,7 +73,7 @@ namespace CALBETRA.Tests
             Assert.Equal(2L, Scalar("SELECT count(*) FROM galmeliotransact_sprlpaymentitems WHERE sprlpaymentid = 1 AND invoiceid IN (101, 102)"));
             foreach (var part in new[] { "payment", "enquary" })
             {
-                Assert.Equal(Sha256((string)Scalar($"SELECT {part}checksum FROM galmeliotransact_sprlpayments")), Scalar($"SELECT {part}csk FROM galmeliotransact_sprlpayments"));
+                Assert.Equal(Sha256((string)Scalar($"SELECT {part}checksum FROM galmeliotransact_sprlpayments") + "YOUR_CHECKSUM_KEY"), Scalar($"SELECT {part}csk FROM galmeliotransact_sprlpayments"));
                 var cipher = (string)answer["Result"][part == "payment" ? "PaymentRequest" : "PaymentEnquiry"];
                 Assert.Equal(cipher, Scalar($"SELECT {part}iparameter FROM galmeliotransact_sprlpayments"));
                 var plain = Call("galmelio_transact_payments_UpdateDecrypt", $$"""{ "Key": "YOUR_AES_KEY_16B", "i": "{{Uri.EscapeDataString(cipher)}}" }""")["response"]["Result"];
@@ -95,43 +95,53 @@ namespace CALBETRA.Tests
         }
 
         // Job 3.
-        private JObject GatewayAnswer(string rmk)
+        private JObject GatewayAnswer(string rmk, string cks = null)
         {
             _host.Seed("""
                 INSERT INTO galmeliotransact_sprlpayments (sprlpaymentid, referenceid, paymentamount, installedappid, versionguid) VALUES (1, 'BIZ9001', 1480, 3, 'g-1');
                 INSERT INTO galmeliotransact_sprlpaymentitems (sprlpaymentid, invoiceid) VALUES (1, 101), (1, 102);
                 """);
             return Call("galmelio_transact_payments_updatepaymentstatus", $$"""
-                { "RID": "BIZ9001", "RMK": "{{rmk}}", "PMD": "NB", "CNY": "INR", "TRN": "TX123", "TYP": "TEST", "BRN": 778899, "CID": 5687, "STC": 0, "VER": "1.0", "TET": "2026-03-01 10:20:30" }
+                { "RID": "BIZ9001", "RMK": "{{rmk}}", "PMD": "NB", "CNY": "INR", "TRN": "TX123", "TYP": "TEST", "BRN": 778899, "CID": 5687, "STC": 0, "VER": "1.0", "TET": "2026-03-01 10:20:30",
+                  "CKS": "{{cks ?? Sha256("YOUR_MERCHANT_IDBIZ9001TX1230" + rmk + "YOUR_CHECKSUM_KEY")}}" }
                 """);
         }
 
         [Theory]
-        [InlineData("success", 1)]
-        [InlineData("pending", 2)]
-        [InlineData("failure", 3)]
-        public void GatewayAnswerUpdatesPaymentAndCommitsReceipt(string rmk, long status)
+        [InlineData("success", 1, 1480.0, 3)]
+        [InlineData("pending", 2, 0.0, 1)]
+        [InlineData("failure", 3, 0.0, 1)]
+        public void GatewayAnswerUpdatesPaymentAndCommitsReceiptOfASuccess(string rmk, long status, double receipt, long invoiceStatus)
         {
             SeedPayments();
             Assert.Equal(200, (int)GatewayAnswer(rmk)["response"]["Status"]);
             Assert.Equal(status, Scalar("SELECT paymentstatusid FROM galmeliotransact_sprlpayments WHERE paymentmode = 'NB' AND transactionid = 'TX123' AND referencenumber = '778899' AND gatewaytype = 'TEST'"));
-            Assert.Equal(1480.0, Scalar("SELECT total(json_extract(paymententries, '$[0].PaymentAmount')) FROM galmeliotransact_payments WHERE refid = 'g-1' AND branchid = 2 AND paymentmodeid = 3 AND seriesid = 7"));
-            Assert.Equal(3L, Scalar("SELECT paymentstatusid FROM galmeliotransact_journals WHERE journalid = 101"));
+            Assert.Equal(receipt, Scalar("SELECT total(json_extract(paymententries, '$[0].PaymentAmount')) FROM galmeliotransact_payments WHERE refid = 'g-1' AND branchid = 2 AND paymentmodeid = 3 AND seriesid = 7"));
+            Assert.Equal(invoiceStatus, Scalar("SELECT paymentstatusid FROM galmeliotransact_journals WHERE journalid = 101"));
             Assert.Null(Example.Host.Db.Transaction);
         }
 
         [Theory]
-        [InlineData("DELETE FROM Forms WHERE Name LIKE 'Galmelio_Extension%'")]
-        [InlineData("CREATE TRIGGER nostage BEFORE UPDATE OF paymentstatusid ON galmeliotransact_journals BEGIN SELECT RAISE(ABORT, 'stage locked'); END")]
-        public void GatewayAnswerRollsBackReceiptWhenItFails(string fault)
+        [InlineData("DELETE FROM Forms WHERE Name LIKE 'Galmelio_Extension%'", "Receipt Form not found.")]
+        [InlineData("CREATE TRIGGER nostage BEFORE UPDATE OF paymentstatusid ON galmeliotransact_journals BEGIN SELECT RAISE(ABORT, 'stage locked'); END", "stage locked")]
+        public void GatewayAnswerRollsBackReceiptWhenItFails(string fault, string message)
         {
             SeedPayments();
             _host.Seed(fault);
-            GatewayAnswer("success");
+            Assert.Contains(message, (string)GatewayAnswer("success")["response"]["Message"]);
             Assert.Equal(1L, Scalar("SELECT paymentstatusid FROM galmeliotransact_sprlpayments"));
             Assert.Equal(0L, Scalar("SELECT count(*) FROM galmeliotransact_payments"));
             Assert.Equal(1L, Scalar("SELECT paymentstatusid FROM galmeliotransact_journals WHERE journalid = 101"));
             Assert.Null(Example.Host.Db.Transaction);
+        }
+
+        [Fact]
+        public void GatewayAnswerWithAWrongChecksumChangesNothing()
+        {
+            SeedPayments();
+            Assert.Equal("Invalid checksum", (string)GatewayAnswer("success", Sha256("YOUR_MERCHANT_IDBIZ9001TX1230failureYOUR_CHECKSUM_KEY"))["response"]["Message"]);
+            Assert.Equal(0L, Scalar("SELECT count(paymentstatusid) FROM galmeliotransact_sprlpayments"));
+            Assert.Equal(0L, Scalar("SELECT count(*) FROM galmeliotransact_payments"));
         }
 
         // Job 4.
@@ -147,8 +157,8 @@ namespace CALBETRA.Tests
             var answer = Call("CALBETRAPaymentManager.SaveCALBETRAPaymentAsync", $$"""{ "paymentReq": { {{PaymentReq}}, "InvoiceIds": [101] } }""")["response"];
             Assert.Equal("Receipt Saved Successfully", (string)answer["Message"]);
             Assert.Equal(1L, (long)answer["Result"]["PaymentId"]);
-            Assert.Equal("&lt;b&gt;BR&lt;/b&gt;|Main &amp; Co|7|42|982", Scalar(
-                "SELECT bankrefno || '|' || bankbranch || '|' || seriesid || '|' || json_extract(paymententries, '$[0].LedgerId') || '|' || json_extract(dues, '$.Result[0].Credit') FROM galmeliotransact_payments WHERE paymentid = 1"));
+            Assert.Equal("&lt;b&gt;BR&lt;/b&gt;|Main &amp; Co|7|42|982|10", Scalar(
+                "SELECT bankrefno || '|' || bankbranch || '|' || seriesid || '|' || json_extract(paymententries, '$[0].LedgerId') || '|' || json_extract(dues, '$.Result[0].Credit') || '|' || contactid FROM galmeliotransact_payments WHERE paymentid = 1"));
         }
 
         [Theory]
@@ -213,6 +223,18 @@ namespace CALBETRA.Tests
             var entries = result["data"]["JournalEntries"];
             Assert.Equal("2|1000|2026-03-02|2", $"{entries[0]["PaymentModeId"]}|{entries[0]["PaymentAmount"]}|{entries[0]["ChequeDate"]:yyyy-MM-dd}|{entries[0]["BranchId"]}");
             Assert.Equal("40|2|LAN9|CUST-1|1000", $"{entries[1]["LedgerId"]}|{entries[1]["TransactionType"]}|{entries[1]["LanNo"]}|{entries[1]["BorrowerCode"]}|{entries[1]["PaymentAmount"]}");
+        }
+
+        [Fact]
+        public void PaymentPortabilityKeepsEachEntrysAmountAndDatesAnUndatedChequeToday()
+        {
+            SeedPayments();
+            var entries = Portability("""
+                { "totalAmount": 1000, "LanNo": null, "CustomerId": "CUST-1", "Payments": "[{\"PortabilityPaymentModeName\":\"Cheque\",\"PaymentAmount\":600,\"PortabilityRefDate\":\"2026-03-01\",\"ChequeNo\":\"CH1\",\"BankId\":4,\"BankBranch\":\"Main\"},
+                  {\"PortabilityPaymentModeName\":\"Cash\",\"PaymentAmount\":400,\"PortabilityRefDate\":\"2026-03-01\"}]" }
+                """)["data"]["JournalEntries"];
+            Assert.Equal(new[] { 600m, 400m, 1000m }, entries.Select(e => (decimal)e["PaymentAmount"]));
+            Assert.Equal(DateTime.Today, ((DateTime)entries[0]["ChequeDate"]).Date);
         }
 
         [Theory]
