@@ -61,6 +61,17 @@ namespace CALBETRA.Tests
         }
 
         [Fact]
+        public void SnoBranchAnswersTheErrorWhenTheStockCannotBeUpdated()
+        {
+            _host.Seed("CREATE TRIGGER stocklock BEFORE UPDATE ON galmeliotransact_stocks BEGIN SELECT RAISE(ABORT, 'stock locked'); END");
+
+            var response = SnoBranch("SN1", "BR2");
+
+            Assert.Equal(417, (int)response["Status"]);
+            Assert.Contains("stock locked", (string)response["Message"]);
+        }
+
+        [Fact]
         public void LoyaltyAuditGiftStatusIsRecorded()
         {
             var response = GiftStatus("SN1", "C050");

@@ -101,8 +101,8 @@ namespace CALBETRA.Providers.ActionProviders
 
 
             var srequest = SelectRequest.FromRequest(request);
-            var SerialNo = dictObj["serialno_serialno"].ToString();
-            var Branch = dictObj["currentwarehouseid_branchshortcode"].ToString();
+            var SerialNo = dictObj["serialno_serialno"]?.ToString();
+            var Branch = dictObj["currentwarehouseid_branchshortcode"]?.ToString();
 
             SelectResponse<Stock> StockInfo = await _dcManager.GetStockbySerialNoAsync(srequest, SerialNo, 0L, 0L);
             if (string.IsNullOrEmpty(SerialNo))
@@ -135,6 +135,10 @@ namespace CALBETRA.Providers.ActionProviders
                                    .Values(stock_values)
                                    .Where(Exp.Eq("stockid", StockInfo.Result.StockId));
                 var result1 = await BaseManager._repository.ExecuteAsync(request, stockresult);
+                if (result1.Status == ResponseStatus.Error)
+                {
+                    return ActionResponse<FormActionResponse>.CreateErrorResponse("417", result1.Message);
+                }
             }
             else
             {
