@@ -111,7 +111,8 @@ namespace Galmelio.Paybacks.Providers.ActionProviders
             string serialNumber = Input["serialno"].ToString();
             var sapcin = Input["sapcin"].ToString();
             var giftedStatus = Convert.ToBoolean(Input["gifttedstatus"]);
-            var giftedDate = Convert.ToDateTime(Input["gifteddate"].ToString());
+            var giftedDateText = Input.TryGetValue("gifteddate", out object giftedDateValue) ? giftedDateValue?.ToString() : null;
+            DateTime? giftedDate = string.IsNullOrEmpty(giftedDateText) ? null : Convert.ToDateTime(giftedDateText);
             if (!string.IsNullOrEmpty(serialNumber))
             {
 

@@ -85,6 +85,17 @@ namespace CALBETRA.Tests
         }
 
         [Theory]
+        [InlineData(""", "gifteddate": "" """)]
+        [InlineData("")]
+        public void LoyaltyAuditNotGiftedIsRecordedWithoutGiftDate(string date)
+        {
+            var response = Run("Loyality Audits Portability", $$"""{ "serialno": "SN1", "sapcin": "C050", "gifttedstatus": false{{date}} }""");
+
+            Assert.Equal(200, (int)response["Status"]);
+            Assert.Equal(0L, _host.Scalar("SELECT gifttedstatus FROM galmeliopaybacks_loyaltyaudits WHERE loyaltyauditid = 70 AND gifteddate IS NULL"));
+        }
+
+        [Theory]
         [InlineData("SNX", "C050", "SNX Serial Number not found")]
         [InlineData("SN1", "CXXX", "SAPCIN - CXXX Not Found")]
         [InlineData("SN1", "C060", "SN1 Serial Number is  not belongs to this C060 Contact")]
