@@ -1,3 +1,4 @@
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -28,7 +29,7 @@ namespace CALBETRA.Tests
                 INSERT INTO galmeliotransact_planitems (planid, itemid, statusid) VALUES (40, 506, 1);
                 """);
             return Run("Calbetra_PlanItems",
-                $$"""{ "offerid": 4, "itemincludedtags": "{{included}}", "itemexcludedtags": "", "parentincludedtags": "{{parents}}", "isparenttag": {{(isParentTag ? "true" : "false")}} }""",
+                $$"""{ "offerid": 4, "itemincludedtags": {{JsonConvert.SerializeObject(included)}}, "itemexcludedtags": "", "parentincludedtags": {{JsonConvert.SerializeObject(parents)}}, "isparenttag": {{(isParentTag ? "true" : "false")}} }""",
                 """{ "docType": "galmeliotransact_plans", "parameters": { "planid": 40 } }""");
         }
 
@@ -81,19 +82,23 @@ namespace CALBETRA.Tests
             Assert.Equal(0L, _host.Scalar("SELECT (SELECT COUNT(*) FROM unibase_apilogs) + (SELECT COUNT(*) FROM unibase_tasks) + (SELECT COUNT(*) FROM galmeliotransact_autoinvoices)"));
         }
 
-        [Fact]
-        public void PlanItemsAddsItemsOfIncludedTagsOnce()
+        [Theory]
+        [InlineData("")]
+        [InlineData(null)]
+        public void PlanItemsAddsItemsOfIncludedTagsOnce(string parents)
         {
-            var response = PlanItems("|11|12|21|", "", false);
+            var response = PlanItems("|11|12|21|", parents, false);
 
             Assert.Equal(200, (int)response["Status"]);
             Assert.Equal("501:1,503:1,506:1", PlanItemIds());
         }
 
-        [Fact]
-        public void PlanItemsOfParentTagsAddsItemsOfTheirLeafChildren()
+        [Theory]
+        [InlineData("")]
+        [InlineData(null)]
+        public void PlanItemsOfParentTagsAddsItemsOfTheirLeafChildren(string included)
         {
-            var response = PlanItems("", "|10|", true);
+            var response = PlanItems(included, "|10|", true);
 
             Assert.Equal(200, (int)response["Status"]);
             Assert.Equal("501:1,502:1,506:1", PlanItemIds());

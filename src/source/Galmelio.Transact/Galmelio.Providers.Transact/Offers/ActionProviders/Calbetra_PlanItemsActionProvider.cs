@@ -52,10 +52,10 @@ namespace Galmelio.Transact.Offers.ActionProviders
             IDictionary<string, object> req = requestobj;
             string data = Convert.ChangeType(req["offerid"].ToString(), typeof(object)).ToString();
             long offerid = Convert.ToInt64(data);
-            string ItemIncludedTags = Convert.ChangeType(req["itemincludedtags"].ToString(), typeof(object)).ToString();
-            string ExcludedTags = Convert.ChangeType(req["itemexcludedtags"].ToString(), typeof(object)).ToString();
-            string ParentIncludedTags = Convert.ChangeType(req["parentincludedtags"].ToString(), typeof(object)).ToString();
-            string ParentTag = Convert.ChangeType(req["isparenttag"].ToString(), typeof(object)).ToString();
+            string ItemIncludedTags = Convert.ChangeType(req["itemincludedtags"]?.ToString(), typeof(object))?.ToString();
+            string ExcludedTags = Convert.ChangeType(req["itemexcludedtags"]?.ToString(), typeof(object))?.ToString();
+            string ParentIncludedTags = Convert.ChangeType(req["parentincludedtags"]?.ToString(), typeof(object))?.ToString();
+            string ParentTag = Convert.ChangeType(req["isparenttag"]?.ToString(), typeof(object))?.ToString();
             bool isparenttag = Convert.ToBoolean(ParentTag);
             var planinfo = docParameters.Find(x => x.DocType == "galmeliotransact_plans");
             var docparamobj = planinfo.Parameters;
