@@ -193,6 +193,16 @@ namespace CALBETRA.Tests
                 Assert.Equal(wanted, response, JToken.EqualityComparer);
         }
 
+        [Fact]
+        public void MappingContactsCarryTheirMappingId()
+        {
+            SeedCustomers();
+
+            var response = Response("\"method\": \"IContactManager.GetMappingContactsAsync\", \"object\": {}");
+
+            Assert.Equal("Meera=2 Nila=1", string.Join(" ", response["Result"].Select(o => o["SubContactName"] + "=" + o["MappingPrimaryContactId"])));
+        }
+
         [Theory]
         [InlineData("""{ "userId": 5, "name": "Asha" }""", "", "Kiran(SAP20)=SAP20 Nila(SAP22)=SAP22 Asha(SAP13)=SAP13")]
         [InlineData("""{ "userId": 5, "name": "Asha" }""", "Nil", "Nila(SAP22)=SAP22 Asha(SAP13)=SAP13")]

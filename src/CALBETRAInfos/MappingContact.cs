@@ -54,7 +54,7 @@ namespace CALBETRA.Infos
           "sprlcrm_mappingprimarycontacts.createdby",
           "sprlcrm_mappingprimarycontacts.subcontactid",
           "sprlcrm_mappingprimarycontacts.primarycontactid",
-          "sprlcrm_mappingprimarycontacts.mappingcontactid",
+          "sprlcrm_mappingprimarycontacts.mappingcontactid AS mappingprimarycontactid",
           "sprlcrm_mappingprimarycontacts.tenantid",
           "sprlcrm_mappingprimarycontacts.versionguid",
           "sprlcrm_mappingprimarycontacts.statusid",

@@ -131,7 +131,7 @@ namespace CALBETRA.Infos
                 .Columns(columns)
                 .InnerJoin("galmeliocrm_contacts", Exp.EqColumns("galmeliocrm_contacts.contactid", "galmeliocrm_organizations.organizationid"))
                 .LeftOuterJoin("galmeliocrm_contactnumbers", Exp.EqColumns("galmeliocrm_contacts.defaultnumberid", "galmeliocrm_contactnumbers.contactnumberid"))
-                .LeftOuterJoin("galmeliocrm_contacts galmeliocrm_contacts_1", Exp.EqColumns("galmeliocrm_organizations.organizationid", "galmeliocrm_contacts_1.contactid"))
+                .LeftOuterJoin("galmeliocrm_contacts galmeliocrm_contacts_1", Exp.EqColumns("galmeliocrm_organizations.accountmanagerid", "galmeliocrm_contacts_1.contactid"))
                 .LeftOuterJoin("galmeliocrm_contacts contacts_createdby", Exp.EqColumns("galmeliocrm_contacts.createdby", "contacts_createdby.contactid"))
                 .LeftOuterJoin("unibase_stages", Exp.EqColumns("galmeliocrm_organizations.stageid", "unibase_stages.stageid"))
                 .InnerJoin("unibase_stagestatus", Exp.EqColumns("unibase_stagestatus.stagestatusid", "unibase_stages.stagestatusid"))
