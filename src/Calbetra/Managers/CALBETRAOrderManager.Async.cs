@@ -96,7 +96,7 @@ namespace CALBETRA.Managers
                     }
 
 
-                    decimal packsize = RoundHelper.AwayFromZero(sreq, packs / (OrderItemObj.PackCount * OrderItemObj.PackSize));
+                    decimal packsize = Math.Floor(packs / (OrderItemObj.PackCount * OrderItemObj.PackSize));
 
                     decimal pieces = RoundHelper.AwayFromZero(((packs - packsize * OrderItemObj.PackCount * OrderItemObj.PackSize) / OrderItemObj.PackSize), 0);
                     var TargetOrderItem = new Galmelio.Transact.Orders.Requests.OrderItem()
@@ -193,6 +193,12 @@ namespace CALBETRA.Managers
                             await arequest.RollbackTransactionAsync("RejectClaimQuantityAsync");
                         return ActionResponse<OrderItem>.CreateErrorResponse("1", respRec.Message);
                     }
+                }
+                else
+                {
+                    if (requestTransaction.StartedLocal)
+                        await arequest.RollbackTransactionAsync("RejectClaimQuantityAsync");
+                    return ActionResponse<OrderItem>.CreateErrorResponse("1", "Order Item Not Found");
                 }
                 if (requestTransaction.StartedLocal)
                     await arequest.CommitTransactionAsync("RejectClaimQuantityAsync");
