@@ -12,6 +12,7 @@ using Unibase.Helpers.LogHelper;
 using Unibase.Platform.Data;
 using Unibase.Platform.Forms.Infos;
 using Unibase.Platform.Keys;
+using Unibase.Platform.Logging;
 
 namespace CALBETRA.Providers
 {
@@ -67,14 +68,15 @@ namespace CALBETRA.Providers
                         else
                         {
                             identity.AddSetting("IsHavingAddress", false);
-                            identity.AddSetting("AddressFormId", result.Result.FormId);
+                            identity.AddSetting("AddressFormId", result.Result?.FormId);
                             identity.AddSetting("AddressOrganizationId", contact.Result.OrganizationId);
                         }
                     }
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                Logger.LogError(null, ex, null, System.Reflection.MethodBase.GetCurrentMethod());
             }
 
 
