@@ -202,7 +202,7 @@ namespace Example
             if (result is Task task)
             {
                 await task;
-                return task.GetType().IsGenericType ? task.GetType().GetProperty("Result").GetValue(task) : null;
+                return method.ReturnType.IsGenericType ? task.GetType().GetProperty("Result").GetValue(task) : null;
             }
             return result;
         }
