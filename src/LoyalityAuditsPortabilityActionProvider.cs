@@ -146,6 +146,10 @@ namespace Galmelio.Paybacks.Providers.ActionProviders
                                    .Values(Values)
                                    .Where(Exp.Eq("loyaltyauditid", audits.Result.LoyaltyAuditId));
                     var response = await _repository.ExecuteAsync(request, query);
+                    if (response.Status == ResponseStatus.Error)
+                    {
+                        return ActionResponse<FormActionResponse>.CreateErrorResponse("1", response.Message);
+                    }
                 }
                 else {
                     return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "SAPCIN - " + sapcin + " Not Found");

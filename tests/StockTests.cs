@@ -60,15 +60,17 @@ namespace CALBETRA.Tests
             Assert.Equal(0L, _host.Scalar("SELECT COUNT(*) FROM galmeliotransact_stocks WHERE currentwarehouseid <> 100"));
         }
 
-        [Fact]
-        public void SnoBranchAnswersTheErrorWhenTheStockCannotBeUpdated()
+        [Theory]
+        [InlineData("galmeliotransact_stocks", true)]
+        [InlineData("galmeliopaybacks_loyaltyaudits", false)]
+        public void StockFormsAnswerTheErrorWhenTheRowCannotBeUpdated(string table, bool snoBranch)
         {
-            _host.Seed("CREATE TRIGGER stocklock BEFORE UPDATE ON galmeliotransact_stocks BEGIN SELECT RAISE(ABORT, 'stock locked'); END");
+            _host.Seed($"CREATE TRIGGER locked BEFORE UPDATE ON {table} BEGIN SELECT RAISE(ABORT, 'row locked'); END");
 
-            var response = SnoBranch("SN1", "BR2");
+            var response = snoBranch ? SnoBranch("SN1", "BR2") : GiftStatus("SN1", "C050");
 
             Assert.Equal(417, (int)response["Status"]);
-            Assert.Contains("stock locked", (string)response["Message"]);
+            Assert.Contains("row locked", (string)response["Message"]);
         }
 
         [Fact]
