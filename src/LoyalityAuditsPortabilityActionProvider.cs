@@ -111,7 +111,8 @@ namespace Galmelio.Paybacks.Providers.ActionProviders
             string serialNumber = Input["serialno"].ToString();
             var sapcin = Input["sapcin"].ToString();
             var giftedStatus = Convert.ToBoolean(Input["gifttedstatus"]);
-            var giftedDate = Convert.ToDateTime(Input["gifteddate"].ToString());
+            var giftedDateText = Input.TryGetValue("gifteddate", out object giftedDateValue) ? giftedDateValue?.ToString() : null;
+            DateTime? giftedDate = string.IsNullOrEmpty(giftedDateText) ? null : Convert.ToDateTime(giftedDateText);
             if (!string.IsNullOrEmpty(serialNumber))
             {
 
@@ -145,6 +146,10 @@ namespace Galmelio.Paybacks.Providers.ActionProviders
                                    .Values(Values)
                                    .Where(Exp.Eq("loyaltyauditid", audits.Result.LoyaltyAuditId));
                     var response = await _repository.ExecuteAsync(request, query);
+                    if (response.Status == ResponseStatus.Error)
+                    {
+                        return ActionResponse<FormActionResponse>.CreateErrorResponse("1", response.Message);
+                    }
                 }
                 else {
                     return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "SAPCIN - " + sapcin + " Not Found");

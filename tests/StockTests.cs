@@ -60,6 +60,19 @@ namespace CALBETRA.Tests
             Assert.Equal(0L, _host.Scalar("SELECT COUNT(*) FROM galmeliotransact_stocks WHERE currentwarehouseid <> 100"));
         }
 
+        [Theory]
+        [InlineData("galmeliotransact_stocks", true)]
+        [InlineData("galmeliopaybacks_loyaltyaudits", false)]
+        public void StockFormsAnswerTheErrorWhenTheRowCannotBeUpdated(string table, bool snoBranch)
+        {
+            _host.Seed($"CREATE TRIGGER locked BEFORE UPDATE ON {table} BEGIN SELECT RAISE(ABORT, 'row locked'); END");
+
+            var response = snoBranch ? SnoBranch("SN1", "BR2") : GiftStatus("SN1", "C050");
+
+            Assert.Equal(417, (int)response["Status"]);
+            Assert.Contains("row locked", (string)response["Message"]);
+        }
+
         [Fact]
         public void LoyaltyAuditGiftStatusIsRecorded()
         {
@@ -71,6 +84,17 @@ namespace CALBETRA.Tests
             Assert.Equal(1L, _host.Scalar("SELECT gifttedstatus FROM galmeliopaybacks_loyaltyaudits WHERE loyaltyauditid = 70"));
             Assert.StartsWith("2024-05-06", (string)_host.Scalar("SELECT gifteddate FROM galmeliopaybacks_loyaltyaudits WHERE loyaltyauditid = 70"));
             Assert.Equal(5L, _host.Scalar("SELECT lastupdatedby FROM galmeliopaybacks_loyaltyaudits WHERE loyaltyauditid = 70"));
+        }
+
+        [Theory]
+        [InlineData(""", "gifteddate": "" """)]
+        [InlineData("")]
+        public void LoyaltyAuditNotGiftedIsRecordedWithoutGiftDate(string date)
+        {
+            var response = Run("Loyality Audits Portability", $$"""{ "serialno": "SN1", "sapcin": "C050", "gifttedstatus": false{{date}} }""");
+
+            Assert.Equal(200, (int)response["Status"]);
+            Assert.Equal(0L, _host.Scalar("SELECT gifttedstatus FROM galmeliopaybacks_loyaltyaudits WHERE loyaltyauditid = 70 AND gifteddate IS NULL"));
         }
 
         [Theory]
