@@ -144,15 +144,17 @@ namespace CALBETRA.Tests
             Assert.Equal(30, (long)Obj(Run(Transfer, TransferPayload, "DELETE FROM galmeliotransact_seriessettings;"))["seriesid"]);
         }
 
-        [Fact]
-        public void CancelledTransferVoidsItsSalesAndPurchaseDcs()
+        [Theory]
+        [InlineData(null, "2,3")]
+        [InlineData("salestransferno", "3")]
+        public void CancelledTransferVoidsItsSalesAndPurchaseDcs(string missing, string voided)
         {
-            var response = Run(Transfer, TransferPayload, "INSERT INTO galmeliotransact_dcs (dcid, refno, dctypeid, installedappid, stageid, versionguid) VALUES (2, 'ST-1', 2, 2, 40, 's'), (3, 'ST-1', 1, 2, 41, 'p');",
-                "cancelled", "true");
+            var response = Run(Transfer, TransferPayload.Replace("\"cancelled\": false", "\"cancelled\": true"),
+                "INSERT INTO galmeliotransact_dcs (dcid, refno, dctypeid, installedappid, stageid, versionguid) VALUES (2, 'ST-1', 2, 2, 40, 's'), (3, 'PT-1', 1, 2, 41, 'p');", missing);
 
             Assert.Equal(200, (int)response["Status"]);
             Assert.Equal(JTokenType.Null, Obj(response).Type);
-            Assert.Equal(2L, _host.Scalar("SELECT COUNT(*) FROM galmeliotransact_dcs WHERE stageid = 42 AND dcid IN (2, 3)"));
+            Assert.Equal(voided, _host.Scalar("SELECT group_concat(dcid) FROM (SELECT dcid FROM galmeliotransact_dcs WHERE stageid = 42 ORDER BY dcid)"));
         }
 
         [Theory]

@@ -119,7 +119,7 @@ namespace CALBETRA.Providers.ActionProviders
                     if (requestItem.ContainsKey("purchasetransferno"))
                     {
                         var refNo = requestItem["purchasetransferno"].ToString();
-                        var refNo1 = requestItem["salestransferno"].ToString();
+                        var refNo1 = requestItem["purchasetransferno"].ToString();
                         var purchaseDcResponse = await dcManager.GetDcByRefNoAsync(selectRequest, refNo1, 1);
 
                         if (cancelled == true && purchaseDcResponse.Result != null)
@@ -140,6 +140,7 @@ namespace CALBETRA.Providers.ActionProviders
                             }
                         }
                         newItem["purchaserefno"] = requestItem["purchasetransferno"].ToString();
+                        purchaseTransferNo = refNo;
                     }
 
 
@@ -243,7 +244,7 @@ namespace CALBETRA.Providers.ActionProviders
                                     if (itemproperty.ContainsKey("quantity"))
                                     {
                                         var quantity = Convert.ToDecimal((itemproperty["quantity"].ToString()));
-                                        dcItem.Packs = (decimal)(int)Math.Round((quantity / (selectresponseObject.Result.PackCount * selectresponseObject.Result.PackSize)), 2);
+                                        dcItem.Packs = (decimal)(int)(quantity / (selectresponseObject.Result.PackCount * selectresponseObject.Result.PackSize));
                                         dcItem.Pieces = (decimal)(int)Math.Round(((quantity - (dcItem.Packs * selectresponseObject.Result.PackCount * selectresponseObject.Result.PackSize)) / selectresponseObject.Result.PackSize), 0);
                                         dcItem.Quantity = quantity;
                                         dcItem.DeliveredQty = quantity;
