@@ -197,6 +197,15 @@ namespace CALBETRA.Tests
         }
 
         [Fact]
+        public void InvoiceItemWithoutRowNumberIsNotNarrowedByTheRowNumberOfTheItemBefore()
+        {
+            var obj = Obj(Run(Invoice, InvoicePayload, "INSERT INTO galmeliotransact_invoiceitems (invoiceitemid, journalid, itemid, rowno) VALUES (701, 0, 11, '10'), (702, 0, 12, '20');",
+                "InvoiceItems[1].LineitemNo"));
+
+            Assert.Equal(new[] { 701L, 702L }, obj["invoiceitems"].Select(i => (long)i["InvoiceItemId"]));
+        }
+
+        [Fact]
         public void InvoiceByCustomerCodeTakesTheOrganizationAndItsSalesManager()
         {
             var obj = Obj(Run(Invoice, InvoicePayload, "", "OrderNo"));

@@ -287,11 +287,12 @@ namespace CALBETRA.Providers.ActionProviders
                         IPriceListManager pricelistmng = DependencyConfig.Resolve<IPriceListManager>();
 
 
+                        var itemRequest = SelectRequest.FromRequest(request);
                         if (!string.IsNullOrEmpty(item.LineitemNo))
-                            srequest.Filter(Exp.Eq(Galmelio.Transact.Invoices.Infos.InvoiceItem.Property.RowNo.ToString(), item.LineitemNo));
+                            itemRequest.Filter(Exp.Eq(Galmelio.Transact.Invoices.Infos.InvoiceItem.Property.RowNo.ToString(), item.LineitemNo));
 
 
-                        var invitem = await InvoiceManager.GetInvoiceItemAsync(srequest, req.InvoiceId, iteminfo.Result.ItemId);
+                        var invitem = await InvoiceManager.GetInvoiceItemAsync(itemRequest, req.InvoiceId, iteminfo.Result.ItemId);
                         if (invitem.Result != null)
                             itemreq.InvoiceItemId = invitem.Result.InvoiceItemId;
                         else
@@ -449,6 +450,7 @@ namespace CALBETRA.Providers.ActionProviders
                     expando["systemnotes"] = " ";
                     req.InvoiceTypeId = 1;
                     req.InvoiceTypeName =InvoiceType.SalesInvoice.ToString();
+                    expando["invoicetypename"] = req.InvoiceTypeName;
                     expando["refno"] = Invoice.DeliveryNumber;
                     expando.Add("invoiceitem", req);
                     expando.Add("iscalculatedrow", true);
