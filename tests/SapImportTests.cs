@@ -269,12 +269,32 @@ namespace CALBETRA.Tests
         }
 
         [Fact]
-        public void CancelledDcVoidsThePurchaseDcOfTheInvoice()
+        public void NewDcItemJustUnderTwoPacksTakesOnePackAndTheRestInPieces()
         {
-            var response = Run(Dc, DcPayload, "INSERT INTO galmeliotransact_dcs (dcid, refno, dctypeid, installedappid, stageid, versionguid) VALUES (2, 'INV-9', 2, 2, 40, 'p');", "cancelled", "true");
+            var obj = Obj(Run(Dc, DcPayload, "UPDATE galmeliotransact_items SET packcount = 1000, packsize = 1;", "invoiceitems[0].quantity", "1999"));
 
-            Assert.Equal("Invoice Cancelled Successfully", (string)response["Message"]);
-            Assert.Equal(42L, _host.Scalar("SELECT stageid FROM galmeliotransact_dcs WHERE dcid = 2"));
+            var item = JArray.Parse((string)obj["DcItem"]).Single();
+            Assert.Equal((1m, 999m), ((decimal)item["Packs"], (decimal)item["Pieces"]));
+        }
+
+        [Fact]
+        public void DcOfAnOrderSavesAnItemJustUnderTwoPacksAsOnePackAndTheRestInPieces()
+        {
+            Run(Dc, DcPayload.Replace("\"orderno\": \"\"", "\"orderno\": \"DC-1\""), "UPDATE galmeliotransact_items SET packcount = 1000, packsize = 1;", "invoiceitems[0].quantity", "1999");
+
+            Assert.Equal("1|999", _host.Scalar("SELECT packs || '|' || pieces FROM galmeliotransact_dcitems WHERE dcitemid = 501"));
+        }
+
+        [Theory]
+        [InlineData("'INV-9'", "Invoice Cancelled Successfully", 42L)]
+        [InlineData("''", "RefNo is Mandatory", 40L)]
+        public void CancelledDcVoidsThePurchaseDcOfTheInvoice(string refNo, string message, long stageId)
+        {
+            var response = Run(Dc, DcPayload.Replace("\"cancelled\": false", "\"cancelled\": true"),
+                "INSERT INTO galmeliotransact_dcs (dcid, refno, dctypeid, installedappid, stageid, versionguid) VALUES (2, 'INV-9', 2, 2, 40, 'p');", "refno", refNo);
+
+            Assert.Equal(message, (string)response["Message"]);
+            Assert.Equal(stageId, _host.Scalar("SELECT stageid FROM galmeliotransact_dcs WHERE dcid = 2"));
         }
 
         [Theory]

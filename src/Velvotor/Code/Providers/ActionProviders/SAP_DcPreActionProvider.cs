@@ -143,6 +143,10 @@ namespace CALBETRA.Providers.ActionProviders
                                     return ActionResponse<FormActionResponse>.CreateErrorResponse("417", "Dc is not generated yet with RefNo: " + RefNo + " ");
                                 }
                             }
+                            else
+                            {
+                                return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "RefNo is Mandatory");
+                            }
                         }
                     }
                     if (cancelled)
@@ -187,6 +191,9 @@ namespace CALBETRA.Providers.ActionProviders
 
                             }
 
+                            if (!expandoObj.ContainsKey("dcdate"))
+                                return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "DcDate is Mandatory");
+
                             //Dc Item Insert
                             dynamic dynamicObject = new ExpandoObject();
                             if (expandoObj.ContainsKey("invoiceitems"))
@@ -229,7 +236,7 @@ namespace CALBETRA.Providers.ActionProviders
                                             if (dcItemExpandoObj.ContainsKey("quantity"))
                                             {
                                                 var Quantity = Convert.ToDecimal(dcItemExpandoObj["quantity"].ToString());
-                                                dcitem.Packs = (int)Math.Round((Quantity) / (result.Result.PackCount * result.Result.PackSize), 2);
+                                                dcitem.Packs = (int)((Quantity) / (result.Result.PackCount * result.Result.PackSize));
                                                 dcitem.Pieces = (int)Math.Round((Quantity - (dcitem.Packs * result.Result.PackCount * result.Result.PackSize)) / result.Result.PackSize);
                                                 dcitem.Quantity = Quantity;
                                                 dcitem.DcItemId = existingDCItem.Result.DcItemId;
@@ -287,6 +294,8 @@ namespace CALBETRA.Providers.ActionProviders
                                                   .Values(updatedStatusCpd)
                                                   .Where(Unibase.Data.Expressions.Exp.Eq("dcid", existingDcDoc.Result.DcId));
                             var returnUpdateResult = await BaseManager._repository.ExecuteAsync(request, update);
+                            if (returnUpdateResult.Status == ResponseStatus.Error)
+                                return ActionResponse<FormActionResponse>.CreateErrorResponse("1", returnUpdateResult.Message);
 
                             //DcitemCleaning
                             var dcitemsagainstdc = await dcManager.GetDcItembydcIdAsync(selectRequest, existingDcDoc.Result.DcId);
@@ -343,6 +352,8 @@ namespace CALBETRA.Providers.ActionProviders
                                                 VersionGuid = orderResult.Result.VersionGuid
                                             };
                                             var result = await stageManager.ChangeStageAsync(request, data);
+                                            if (result.Status == ResponseStatus.Error)
+                                                return ActionResponse<FormActionResponse>.CreateErrorResponse("1", result.Message);
                                             var resultOrderAsync = await orderManager.UpdateOrderStatusIdAsync(request, OrderID, statusId);
                                         }
                                     }
@@ -464,7 +475,7 @@ namespace CALBETRA.Providers.ActionProviders
                                     if (dynamicObj.ContainsKey("quantity"))
                                     {
                                         var Quantity = Convert.ToDecimal(dynamicObj["quantity"].ToString());
-                                        dcitem.Packs = (int)Math.Round((Quantity) / (result.Result.PackCount * result.Result.PackSize), 2);
+                                        dcitem.Packs = (int)((Quantity) / (result.Result.PackCount * result.Result.PackSize));
                                         dcitem.Pieces = (int)Math.Round((Quantity - (dcitem.Packs * result.Result.PackCount * result.Result.PackSize)) / result.Result.PackSize);
                                         dcitem.Quantity = Quantity;
                                         dcitem.DeliveredQty = Quantity;
