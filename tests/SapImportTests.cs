@@ -144,15 +144,17 @@ namespace CALBETRA.Tests
             Assert.Equal(30, (long)Obj(Run(Transfer, TransferPayload, "DELETE FROM galmeliotransact_seriessettings;"))["seriesid"]);
         }
 
-        [Fact]
-        public void CancelledTransferVoidsItsSalesAndPurchaseDcs()
+        [Theory]
+        [InlineData(null, "2,3")]
+        [InlineData("salestransferno", "3")]
+        public void CancelledTransferVoidsItsSalesAndPurchaseDcs(string missing, string voided)
         {
-            var response = Run(Transfer, TransferPayload, "INSERT INTO galmeliotransact_dcs (dcid, refno, dctypeid, installedappid, stageid, versionguid) VALUES (2, 'ST-1', 2, 2, 40, 's'), (3, 'ST-1', 1, 2, 41, 'p');",
-                "cancelled", "true");
+            var response = Run(Transfer, TransferPayload.Replace("\"cancelled\": false", "\"cancelled\": true"),
+                "INSERT INTO galmeliotransact_dcs (dcid, refno, dctypeid, installedappid, stageid, versionguid) VALUES (2, 'ST-1', 2, 2, 40, 's'), (3, 'PT-1', 1, 2, 41, 'p');", missing);
 
             Assert.Equal(200, (int)response["Status"]);
             Assert.Equal(JTokenType.Null, Obj(response).Type);
-            Assert.Equal(2L, _host.Scalar("SELECT COUNT(*) FROM galmeliotransact_dcs WHERE stageid = 42 AND dcid IN (2, 3)"));
+            Assert.Equal(voided, _host.Scalar("SELECT group_concat(dcid) FROM (SELECT dcid FROM galmeliotransact_dcs WHERE stageid = 42 ORDER BY dcid)"));
         }
 
         [Theory]
@@ -192,6 +194,15 @@ namespace CALBETRA.Tests
             Assert.Equal(new[] { 810L, 812L }, items[0]["InvoiceItemTaxes"].Select(t => (long)t["AccountId"]));
             Assert.Equal((502L, 71L, 801L), ((long)items[1]["DcItemId"], (long)items[1]["TaxGroupId"], (long)items[1]["AccountId"]));
             Assert.Equal((813L, 18m), ((long)items[1]["InvoiceItemTaxes"].Single()["AccountId"], (decimal)items[1]["InvoiceItemTaxes"].Single()["TaxAmount"]));
+        }
+
+        [Fact]
+        public void InvoiceItemWithoutRowNumberIsNotNarrowedByTheRowNumberOfTheItemBefore()
+        {
+            var obj = Obj(Run(Invoice, InvoicePayload, "INSERT INTO galmeliotransact_invoiceitems (invoiceitemid, journalid, itemid, rowno) VALUES (701, 0, 11, '10'), (702, 0, 12, '20');",
+                "InvoiceItems[1].LineitemNo"));
+
+            Assert.Equal(new[] { 701L, 702L }, obj["invoiceitems"].Select(i => (long)i["InvoiceItemId"]));
         }
 
         [Fact]
@@ -258,12 +269,32 @@ namespace CALBETRA.Tests
         }
 
         [Fact]
-        public void CancelledDcVoidsThePurchaseDcOfTheInvoice()
+        public void NewDcItemJustUnderTwoPacksTakesOnePackAndTheRestInPieces()
         {
-            var response = Run(Dc, DcPayload, "INSERT INTO galmeliotransact_dcs (dcid, refno, dctypeid, installedappid, stageid, versionguid) VALUES (2, 'INV-9', 2, 2, 40, 'p');", "cancelled", "true");
+            var obj = Obj(Run(Dc, DcPayload, "UPDATE galmeliotransact_items SET packcount = 1000, packsize = 1;", "invoiceitems[0].quantity", "1999"));
 
-            Assert.Equal("Invoice Cancelled Successfully", (string)response["Message"]);
-            Assert.Equal(42L, _host.Scalar("SELECT stageid FROM galmeliotransact_dcs WHERE dcid = 2"));
+            var item = JArray.Parse((string)obj["DcItem"]).Single();
+            Assert.Equal((1m, 999m), ((decimal)item["Packs"], (decimal)item["Pieces"]));
+        }
+
+        [Fact]
+        public void DcOfAnOrderSavesAnItemJustUnderTwoPacksAsOnePackAndTheRestInPieces()
+        {
+            Run(Dc, DcPayload.Replace("\"orderno\": \"\"", "\"orderno\": \"DC-1\""), "UPDATE galmeliotransact_items SET packcount = 1000, packsize = 1;", "invoiceitems[0].quantity", "1999");
+
+            Assert.Equal("1|999", _host.Scalar("SELECT packs || '|' || pieces FROM galmeliotransact_dcitems WHERE dcitemid = 501"));
+        }
+
+        [Theory]
+        [InlineData("'INV-9'", "Invoice Cancelled Successfully", 42L)]
+        [InlineData("''", "RefNo is Mandatory", 40L)]
+        public void CancelledDcVoidsThePurchaseDcOfTheInvoice(string refNo, string message, long stageId)
+        {
+            var response = Run(Dc, DcPayload.Replace("\"cancelled\": false", "\"cancelled\": true"),
+                "INSERT INTO galmeliotransact_dcs (dcid, refno, dctypeid, installedappid, stageid, versionguid) VALUES (2, 'INV-9', 2, 2, 40, 'p');", "refno", refNo);
+
+            Assert.Equal(message, (string)response["Message"]);
+            Assert.Equal(stageId, _host.Scalar("SELECT stageid FROM galmeliotransact_dcs WHERE dcid = 2"));
         }
 
         [Theory]
