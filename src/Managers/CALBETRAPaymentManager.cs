@@ -1,686 +1,378 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Unibase.Platform;
 using Unibase.Platform.Data;
-using Unibase.Platform.Managers;
 using Unibase.Platform.Forms.Managers;
-using Unibase.Platform.Apps.Managers;
-using Unibase.Platform.Series.Managers;
-using Galmelio.Transact.Invoices.Managers;
-using Galmelio.Transact.Payments.Managers;
-using Galmelio.Transact.Payments.Requests;
-using Galmelio.Transact.Accounting.Managers;
-using Galmelio.Transact.Accounting.Requests;
+using Unibase.Platform.Managers;
+using Unibase.Data.Sql;
+using Unibase.Data.Sql.Providers;
+using Galmelio.Transact.Managers;
+using Galmelio.Transact.Payments.Infos;
+using Galmelio.CRM;
+using Galmelio.Paybacks;
+using Galmelio.Paybacks.Managers;
+using Galmelio.Paybacks.Infos;
+using CALBETRA.Infos;
 using CALBETRA.Managers.Interfaces;
-using Payment = Galmelio.Transact.Payments.Requests.Payment;
-using PaymentInfo = Galmelio.Transact.Payments.Infos.Payment;
-using SelectRequest = Unibase.Platform.Objects.Data.SelectRequest;
-using ValueType = Unibase.Platform.Objects.Data.ValueType;
+using Unibase.Helpers.LogHelper;
 
-namespace CALBETRA.Managers;
-
-internal partial class CALBETRAPaymentManager : BaseManager, ISPRLPaymentManager
+namespace CALBETRA.Managers
 {
-    async Task<ActionResponse<PaymentInfo>> CreatePayment(ActionRequest request, Payment paymentReq)
+    internal partial class CALBETRAPaymentManager : BaseManager, ISPRLPaymentManager
     {
-        try
+        #region For CALBETRA Payment
+        public async Task<dynamic> GetPaymentInfo(ActionRequest action, long sprlpaymentid)
         {
-            var formManager = request.Get<IFormManager>();
-            var invoiceManager = request.Get<IInvoiceManager>();
-            var appManager = request.Get<IAppManager>();
-            var seriesManager = request.Get<ISeriesManager>();
-            var paymentManager = request.Get<IPaymentManager>();
-            var paymentTermManager = request.Get<IPaymentTermManager>();
 
-            // Fetch AppId for Payment
-            SelectRequest selectRequest = new SelectRequest()
+            var _wf = await action.GetForm($@"
+                SELECT FormId FROM Forms
+                WHERE Name = 'CALBETRA.Payment'
+            ");
+            return await _wf.GetRecord($@"
+                SELECT  {_wf.GetSelectColumns(action)}
+                FROM    {_wf.DBTableName}
+                WHERE   {_wf.DBTableName}.sprlpaymentid = {sprlpaymentid}
+            ");
+        }
+
+        public async Task<dynamic> GetLinkedPaymentInfo(ActionRequest action, long paymentid, string sprlstatus)
+        {
+            var _wf = await action.GetForm($@"
+                SELECT FormId FROM Forms
+                WHERE Name = 'CALBETRA.Payment'
+            ");
+            dynamic result = await _wf.GetRecord($@"
+                SELECT  {_wf.GetSelectColumns(action)}
+                FROM    {_wf.DBTableName}
+                WHERE   {_wf.DBTableName}.paymentid = {paymentid}
+            ");
+            if(result == null)
             {
-                Filter = new
+                var formData = new
                 {
-                    Name = "Payment",
-                    Type = EntityTypes.Model
-                },
-                Columns = new()
-                {
-                    new SelectColumn()
-                    {
-                        Name = "Id"
-                    }
-                },
-                Take = 1
-            };
-
-            var appIdRes = await appManager.Select(request.Copy(selectRequest));
-
-            // Fetch Active Payment Form
-            SelectRequest formSelect = new SelectRequest()
-            {
-                Filter = new
-                {
-                    AppId = appIdRes.Result.First().Id,
-                    IsActive = true,
-                },
-                Columns = new()
-                {
-                    new SelectColumn()
-                    {
-                        Name = "Id"
-                    }
-                },
-                Take = 1,
-                IncludeProperties = true,
-                IncludeStates = true
-            };
-
-            var erpFormRes = await formManager.Select(request.Copy(formSelect));
-
-            if (erpFormRes.Status != System.Net.HttpStatusCode.OK)
-            {
-                return new ActionResponse<PaymentInfo>()
-                {
-                    Status = System.Net.HttpStatusCode.NotFound,
-                    StatusText = $"No Active Payment Form Found for Merchant {(string)request.Org._Id}.",
-                    ErrorType = ApiErrorCode.DataValidationError,
-                    AdditionalInfo = paymentReq
+                    paymentId = paymentid,
+                    paymentStatus = sprlstatus
                 };
+
+                await _wf.CreateRecord(action, formData);
+
+                result = await _wf.GetRecord($@"
+                        SELECT  {_wf.GetSelectColumns(action)}
+                        FROM    {_wf.DBTableName}
+                        WHERE   {_wf.DBTableName}.paymentid = {paymentid}
+                ");
             }
 
-            // Fetch Solar Payment Form
-            formSelect = new SelectRequest()
+            return result;
+        }
+
+        public async Task<dynamic> GetCALBETRAPaymentItemInfo(ActionRequest action, long sprlpaymentitemid)
+        {
+
+            var _wf = await action.GetForm($@"
+                SELECT FormId FROM Forms
+                WHERE Name = 'CALBETRA.PaymentItems'
+            ");
+            return await _wf.GetRecord($@"
+                SELECT  {_wf.GetSelectColumns(action)}
+                FROM    {_wf.DBTableName}
+                WHERE   {_wf.DBTableName}.sprlpaymentitemid = {sprlpaymentitemid}
+            ");
+        }
+
+        public async Task<List<dynamic>> GetCALBETRAPaymentItemInfoByCALBETRAPaymentId(ActionRequest action, long sprlpaymentid)
+        {
+
+            var _wf = await action.GetForm($@"
+                SELECT FormId FROM Forms
+                WHERE Name = 'CALBETRA.PaymentItems'
+            ");
+            return await _wf.GetRecords($@"
+                SELECT  {_wf.GetSelectColumns(action)}
+                FROM    {_wf.DBTableName}
+                WHERE   {_wf.DBTableName}.sprlpaymentid = {sprlpaymentid}
+            ");
+        }
+
+        public async Task<dynamic> OnChangeStatusIdEvent(ActionRequest action, dynamic record)
+        {
+            long sprlpaymentId = 0;
+            string confirmationNo = "";
+            string comments = "";
+            Galmelio.Transact.Payments.Infos.PaymentStatus paymentsStatus = null;
+
+            var formId = action.Data.GetAs<long>("formId");
+            var recordId = action.Data.GetAs<long>("recordId");
+            var _wf = await action.GetForm(formId);
+
+            if (_wf.Name == "CALBETRA.Payment")
             {
-                Filter = new
+                var WfStatusId = Galmelio.Transact.Payments.Infos.PaymentStatus.Lookup.Active;
+                if (record.PaymentStatusId == WfStatusId)
                 {
-                    AppId = appIdRes.Result.First().Id,
-                    IsActive = true,
-                    IsSystemForm = true
-                },
-                Columns = new()
-                {
-                    new SelectColumn()
+
+                    sprlpaymentId = recordId;
+                    confirmationNo = record.ConfirmationNo;
+                    comments = record.Comments;
+
+                    paymentsStatus = await action.SdkStore.Transact.CreatePaymentStatus(action, new Galmelio.Transact.Payments.Infos.PaymentStatus()
                     {
-                        Name = "Id"
-                    }
-                },
-                Take = 1,
-                IncludeProperties = true,
-                IncludeStates = true
-            };
+                        RefPaymentId = sprlpaymentId,
+                        StatusId = Galmelio.Transact.Payments.Infos.PaymentStatus.Lookup.Active,
+                        StatusDate = action.SubmitTime,
+                        SpecificationValueId = record.MopId,
+                        ConfirmationNo = confirmationNo,
+                        Comments = comments.SafeTrim(),
+                        CalbetraPaymentId = sprlpaymentId
+                    });
+                }
+            }
+            
+            return paymentsStatus;
+        }
+        #endregion
 
-            var solarFormRes = await formManager.Select(request.Copy(formSelect));
+        #region For Consultant
 
-            if (solarFormRes.Status != System.Net.HttpStatusCode.OK)
+        public async Task<dynamic> GetConsultantInfo(ActionRequest action, long consultantid)
+        {
+            var _wf = await action.GetForm($@"
+                SELECT FormId FROM Forms
+                WHERE Name = 'CALBETRA.ConsultantDetails'
+            ");
+            return await _wf.GetRecord($@"
+                SELECT  {_wf.GetSelectColumns(action)}
+                FROM    {_wf.DBTableName}
+                WHERE   {_wf.DBTableName}.contactid = {consultantid}
+            ");
+        }
+
+        #endregion For Consultant
+
+        #region For Organization
+
+        public async Task<dynamic> GetOrganizationInfo(ActionRequest action, long organizationid)
+        {
+            var _wf = await action.GetForm($@"
+                SELECT FormId FROM Forms
+                WHERE Name = '{Galmelio.CRM.SdkKeys.Forms.Organization_In_AdminConsole}'
+            ");
+            if (_wf == null)
             {
-                return new ActionResponse<PaymentInfo>()
+                _wf = await action.GetForm($@"
+                    SELECT FormId FROM Forms
+                    WHERE Name = '{Galmelio.CRM.SdkKeys.Forms.Organization_In_UserConsole}'
+                ");
+            }
+            return await _wf.GetRecord($@"
+                SELECT  {_wf.GetSelectColumns(action)}
+                FROM    {_wf.DBTableName}
+                WHERE   {_wf.DBTableName}.organizationid = {organizationid}
+            ");
+        }
+
+        #endregion For Organization
+
+        #region For SubPayment
+
+        public async Task<dynamic> GetSubPaymentInfo(ActionRequest action, long subpaymentid)
+        {
+
+            var _wf = await action.GetForm($@"
+                SELECT FormId FROM Forms
+                WHERE Name = 'CALBETRA.SubPayment'
+            ");
+            return await _wf.GetRecord($@"
+                SELECT  {_wf.GetSelectColumns(action)}
+                FROM    {_wf.DBTableName}
+                WHERE   {_wf.DBTableName}.sprlsubpaymentid = {subpaymentid}
+            ");
+        }
+
+        #endregion For SubPayment
+
+        #region For MappingPrimaryContact
+
+        public async Task<List<dynamic>> GetMappingContactsByRefPrimaryContactId(ActionRequest action, long RefPrimaryContactId)
+        {
+
+            var _wf = await action.GetForm($@"
+                SELECT FormId FROM Forms
+                WHERE Name = 'CALBETRA.MappingByPrimaryContact'
+            ");
+            return await _wf.GetRecords($@"
+                SELECT  {_wf.GetSelectColumns(action)}
+                FROM    {_wf.DBTableName}
+                WHERE   {_wf.DBTableName}.primarycontactid = {RefPrimaryContactId}
+            ");
+        }
+
+        public async Task<List<dynamic>> GetLinkedMappingContacts (ActionRequest action, long contactid)
+        {
+            var _wf = await action.GetForm($@"
+                SELECT FormId FROM Forms
+                WHERE Name = 'CALBETRA.MappingByPrimaryContact'
+            ");
+            return await _wf.GetRecords($@"
+                SELECT  {_wf.GetSelectColumns(action)}
+                FROM    {_wf.DBTableName}
+                WHERE   {_wf.DBTableName}.primarycontactid = {contactid} or {_wf.DBTableName}.subcontactid = {contactid}
+            ");
+        }
+
+        public async Task<List<dynamic>> GetMappingContactsByRefSubContactId(ActionRequest action, long RefSubContactId)
+        {
+
+            var _wf = await action.GetForm($@"
+                SELECT FormId FROM Forms
+                WHERE Name = 'CALBETRA.MappingBySubContact'
+            ");
+            return await _wf.GetRecords($@"
+                SELECT  {_wf.GetSelectColumns(action)}
+                FROM    {_wf.DBTableName}
+                WHERE   {_wf.DBTableName}.subcontactid = {RefSubContactId}
+            ");
+        }
+
+        public async Task DeleteMappingContact(ActionRequest action, long MappingContactId)
+        {
+            dynamic _wf = await action.GetForm($@"
+                SELECT FormId FROM Forms
+                WHERE Name = 'CALBETRA.MappingByPrimaryContact'
+            ");
+            
+            await _wf.DeleteRecord(action, MappingContactId);
+            
+        }
+        #endregion For MappingPrimaryContact
+
+        #region For Contact Account
+
+        public async Task<dynamic> CreateContactAccount(ActionRequest action, dynamic record)
+        {
+            long recordId = 0;
+            
+            var formId = action.Data.GetAs<long>("formId");
+            var _wf = await action.GetForm(formId);
+
+            if (_wf.Name == SdkKeys.Forms.Organization_In_AdminConsole || _wf.Name == SdkKeys.Forms.Organization_In_UserConsole)
+            {
+                recordId = action.Data.GetAs<long>("recordId");
+
+                var RefStatusId = Unibase.Platform.Core.Infos.StageStatus.Lookup.Voided;
+                
+                if (record.refstatusid == RefStatusId)
                 {
-                    Status = System.Net.HttpStatusCode.NotFound,
-                    StatusText = $"No Active Payment Form Found for Merchant {(string)request.Org._Id}.",
-                    ErrorType = ApiErrorCode.DataValidationError,
-                    AdditionalInfo = paymentReq
-                };
+                    dynamic getRecord =  await action.SdkStore.CRM.GetContactsByOrgId(action, recordId);
+
+                    foreach(var item in getRecord)
+                    {
+                        await action.SdkStore.CRM.UpdateContactStatus(action, (long)item.accountid, Galmelio.CRM.Infos.ContactStatus.Lookup.Blocked);
+                    }
+                }
+
+                
             }
 
-            // Fetch allocations
-            SelectRequest allocRequest = new SelectRequest()
-            {
-                Filter = new
-                {
-                    paymentReq.Number,
-                    Status = AllocationStatus.Pending,
-                    ApplyPayment = true
-                },
-                Columns = new()
-                {
-                    new SelectColumn()
-                    {
-                        Name = "Id"
-                    },
-                    new SelectColumn()
-                    {
-                        Name = "AmountDue"
-                    },
-                    new SelectColumn()
-                    {
-                        Name = "Status"
-                    },
-                    new SelectColumn()
-                    {
-                        Name = "Invoice",
-                        Columns = new()
-                        {
-                            new SelectColumn()
-                            {
-                                Name = "Id"
-                            },
-                            new SelectColumn()
-                            {
-                                Name = "AmountDue"
-                            },
-                            new SelectColumn()
-                            {
-                                Name = "Status"
-                            },
-                            new SelectColumn()
-                            {
-                                Name = "Account",
-                                Columns = new()
-                                {
-                                    new SelectColumn()
-                                    {
-                                        Name = "Id"
-                                    },
-                                    new SelectColumn()
-                                    {
-                                        Name = "AccountName"
-                                    }
-                                }
-                            }
-                        }
-                    }
-                },
-                Skip = 0,
-                Take = 30
-            };
+            return null;
+        }
+        #endregion For Contact Account
 
-            var allocRequestRes = await invoiceManager.SelectAllocation(request.Copy(allocRequest));
+        #region For Sales Contact Details
 
-            if (allocRequestRes.Status != System.Net.HttpStatusCode.OK)
+        public async Task<dynamic> GetContactDetails(ActionRequest action, long contactdetailsid)
+        {
+            var _wf = await action.GetForm($@"
+                SELECT FormId FROM Forms
+                WHERE Name = 'CALBETRA.CALBETRAContactDetails'
+            ");
+            return await _wf.GetRecord($@"
+                SELECT  {_wf.GetSelectColumns(action)}
+                FROM    {_wf.DBTableName}
+                WHERE   {_wf.DBTableName}.contactdetailsid = {contactdetailsid}
+            ");
+        }
+
+        public async Task<dynamic> UpdateConsultant(ActionRequest action, dynamic record)
+        {
+            var formId = action.Data.GetAs<long>("formId");
+            var _wf = await action.GetForm(formId);
+
+            if (_wf.Name == "CALBETRA.ConsultantDetails")
             {
-                return new ActionResponse<PaymentInfo>()
+                await action.SdkStore.CRM.CreateContactAFFT(action, new AFFT()
                 {
-                    Status = System.Net.HttpStatusCode.NotFound,
-                    StatusText = $"No Allocation Request Found.",
-                    ErrorType = ApiErrorCode.DataValidationError,
-                    AdditionalInfo = paymentReq
-                };
+                    ContactId = record.consultantid,
+                    AFFTTypeId = AFFTType.Lookup.PartnershipTerraCotta
+                });
             }
+            return null;
+        }
 
-            var validatedAllocation = from alloc in allocRequestRes.Result
-                                      where alloc.AmountDue > decimal.Zero
-                                      select alloc;
+        #endregion For Sales Contact Details
 
-            if (validatedAllocation.Any())
+        #region  For Payment related
+
+        public async Task<dynamic> GetMode(ActionRequest action , long taxId)
+        {
+            var _wf = await action.GetForm($@"
+                SELECT FormId FROM Forms
+                WHERE Name = 'CALBETRA.Payment'
+            ");
+            string query = @"select special1 from unibase_taxrules where taxid = '" + taxId + "' and statusid = '" + TaxRule.Lookup.Active + "'";
+            return await _wf.GetRecord($@"
+                {query}
+            ");
+        }
+
+        public async Task<List<dynamic>> GetPaymentItemsData(ActionRequest action, long sprlpaymentid)
+        {
+
+            var _form = await action.GetForm($@"
+                SELECT FormId FROM Forms
+                WHERE Name = 'CALBETRA.PaymentItems'
+            ");
+            return await _form.GetRecords($@"
+                SELECT  {_form.GetSelectColumns(action)}
+                FROM    {_form.DBTableName}
+                WHERE   {_form.DBTableName}.sprlpaymentid = {sprlpaymentid}
+            ");
+        }
+        #endregion
+
+        #region Product Alacart Carry Forward
+
+        public async Task<List<string>> ProductAlacartCarryForward(ActionRequest action, long oldorgid, long neworgid)
+        {
+            List<string> productIds = new List<string>();
+            List<string> pids = new List<string>();
+            dynamic oldorgproducts = await action.SdkStore.Product.GetProductNameBySource($" and OwnerId = {oldorgid}");
+
+            dynamic newOrgProducts = await action.SdkStore.Product.GetProductNameBySource($" and OwnerId = {neworgid}");
+
+            foreach (var entry in oldorgproducts)
             {
-                var account = (from sql in request.Sql.ExecuteReader<Account>(
-                    $"SELECT ACCT_ID '{nameof(Account.Id)}', ACCT_NAME '{nameof(Account.AccountName)}', ACCT_PrefCURR '{nameof(Account.PreferredCurrency)}' FROM SYSTBL_PTN WHERE ACCT_ID = @0",
-                    ("0", request.Org._Id)) select sql).FirstOrDefault();
-
-                var paymentreq = new PaymentRequest
-                {
-                    MerchantId = (string)request.Org._Id,
-                    userId = (string)request.User._Id,
-                    FormId = (string)erpFormRes.Result.First().Id,
-                    Form = erpFormRes.Result.First(),
-                    Payment = new Payment()
-                    {
-                        Number = PaymentOpHelper.PaymentNumberInsertAutomatic(request, $"PaymentNumber_{(string)request.Org._Id}"),
-                        Date = TimeHelper.ConvertToTimestamp(DateTime.UtcNow),
-                        Source = PaymentSourceType.Localonly,
-                        ValidTill = GetTimeStamp(TimeHelper.ConvertToString(validatedAllocation.FirstOrDefault().Invoice.DueDate).ToString()),
-                        PaymentMode = paymentReq.PaymentMode,
-                        TransactionReference = paymentReq.TransactionReference,
-                        DepositTo = paymentReq.DepositTo,
-                        AmountReceived = paymentReq.Amount,
-                        Amount = new()
-                        {
-                            BaseCurrAmount = paymentReq.Amount ?? 0,
-                            BaseCurrCode = (string)account.PreferredCurrency._Id,
-                            TransCurrAmount = paymentReq.Amount ?? 0,
-                            TransCurrCode = (string)account.PreferredCurrency._Id
-                        },
-                        PaymentTerm = paymentReq.PaymentTerm,
-                        InlineInvoices = new(),
-                        InlineAdvances = new(),
-                        AllocationInline = new()
-                    },
-                    AdditionalHeaders = request.AdditionalHeaders
-                };
-
-                foreach (var alloc in validatedAllocation)
-                {
-                    var finalAlloc = new InlineAllocation()
-                    {
-                        Invoice = new()
-                        {
-                            Id = (string)alloc.Invoice._Id,
-                            Account = new()
-                            {
-                                Id = (string)alloc.Invoice.Account._Id,
-                            }
-                        },
-                        Allocation = new()
-                        {
-                            AmountToPay = alloc.AmountDue
-                        },
-                        TransactionReference = (string)alloc._Id
-                    };
-                    paymentreq.Payment.AllocationInline.Add(finalAlloc);
-                }
-
-                var paymentRes = await paymentManager.Create(request.Copy(paymentreq));
-
-                if (paymentRes.Status != System.Net.HttpStatusCode.Created)
-                {
-                    return new ActionResponse<PaymentInfo>()
-                    {
-                        Status = paymentRes.Status,
-                        StatusText = paymentRes.StatusText,
-                        ErrorType = paymentRes.ErrorType,
-                        AdditionalInfo = paymentReq
-                    };
-                }
-
-                // Journal Allocation
-                var journalAllocrequest = new SelectRequest()
-                {
-                    Filter = new Dictionary<string, object>
-                    {
-                        ["CompositeKey@"] = (string)paymentRes.Result.VoucherKey._Id,
-                        ["Type"] = EntityTypes.JournalAlloc
-                    },
-                    Columns = new()
-                    {
-                        new SelectColumn()
-                        {
-                            Name = "Id"
-                        },
-                        new SelectColumn()
-                        {
-                            Name = "Order"
-                        },
-                        new SelectColumn()
-                        {
-                            Name = "ValueType"
-                        },
-                        new SelectColumn()
-                        {
-                            Name = "AllocationOrder"
-                        },
-                        new SelectColumn()
-                        {
-                            Name = "JournalEntry",
-                            Columns = new()
-                            {
-                                new SelectColumn()
-                                {
-                                    Name = "Id"
-                                },
-                                new SelectColumn()
-                                {
-                                    Name = "Account",
-                                    Columns = new()
-                                    {
-                                        new SelectColumn()
-                                        {
-                                            Name = "Id"
-                                        },
-                                        new SelectColumn()
-                                        {
-                                            Name = "AccountName"
-                                        },
-                                        new SelectColumn()
-                                        {
-                                            Name = "ArAp",
-                                            Columns = new()
-                                            {
-                                                new SelectColumn()
-                                                {
-                                                    Name = "Id"
-                                                },
-                                                new SelectColumn()
-                                                {
-                                                    Name = "ArApName"
-                                                },
-                                            }
-                                        }
-                                    }
-                                }
-                            }
-                        }
-                    },
-                    Take = 32
-                };
-
-                var journalAllocRes = await paymentManager.SelectJournalAlloc(request.Copy(journalAllocrequest));
-
-                if (journalAllocRes.Status != System.Net.HttpStatusCode.OK)
-                {
-                    return new ActionResponse<PaymentInfo>()
-                    {
-                        Status = journalAllocRes.Status,
-                        StatusText = journalAllocRes.StatusText,
-                        ErrorType = journalAllocRes.ErrorType,
-                        AdditionalInfo = paymentReq
-                    };
-                }
-
-                // Fetch Voucher to get Id
-                SelectRequest voucherRequest = new SelectRequest()
-                {
-                    Filter = new
-                    {
-                        PrimaryKey = (string)paymentRes.Result.VoucherKey._Id,
-                        Type = EntityTypes.Voucher
-                    },
-                    Columns = new()
-                    {
-                        new SelectColumn()
-                        {
-                            Name = "JournalEntries",
-                            Columns = new()
-                            {
-                                new SelectColumn()
-                                {
-                                    Name = "Id"
-                                },
-                                new SelectColumn()
-                                {
-                                    Name = "Number"
-                                },
-                                new SelectColumn()
-                                {
-                                    Name = "Account",
-                                    Columns = new()
-                                    {
-                                        new SelectColumn()
-                                        {
-                                            Name = "Id"
-                                        },
-                                        new SelectColumn()
-                                        {
-                                            Name = "AccountName"
-                                        }
-                                    }
-                                }
-                            }
-                        },
-                        new SelectColumn()
-                        {
-                            Name = "Id"
-                        }
-                    }
-                };
-
-                var voucherRes = await paymentManager.SelectVoucher(request.Copy(voucherRequest));
-
-                if (voucherRes.Status != System.Net.HttpStatusCode.OK)
-                {
-                    return new ActionResponse<PaymentInfo>()
-                    {
-                        Status = voucherRes.Status,
-                        StatusText = voucherRes.StatusText,
-                        ErrorType = voucherRes.ErrorType,
-                        AdditionalInfo = paymentReq
-                    };
-                }
-
-                // Fetch series id
-                var paymentSeriesRequest = new SelectRequest()
-                {
-                    Filter = new Dictionary<string, object>
-                    {
-                        ["Payment.AppId"] = (string)appIdRes.Result.First().Id,
-                        ["IsActive"] = true
-                    },
-                    Sort = new Sortings
-                    {
-                        ["_d"] = Order.Descending
-                    },
-                    Columns = new()
-                    {
-                        new SelectColumn()
-                        {
-                            Name = "Id"
-                        }
-                    },
-                    Take = 1
-                };
-
-                var paymentSeriesRes = await seriesManager.SelectPaymentSeries(request.Copy(paymentSeriesRequest));
-
-                if (paymentSeriesRes.Status != System.Net.HttpStatusCode.OK)
-                {
-                    return new ActionResponse<PaymentInfo>()
-                    {
-                        Status = paymentSeriesRes.Status,
-                        StatusText = paymentSeriesRes.StatusText,
-                        ErrorType = paymentSeriesRes.ErrorType,
-                        AdditionalInfo = paymentReq
-                    };
-                }
-
-                var currentJournalEntry = voucherRes.Result.First().JournalEntries;
-
-                var debitEntry = currentJournalEntry.Find(x => (string)x.Type == "Debit");
-                var creditEntry = currentJournalEntry.Find(x => (string)x.Type == "Credit");
-
-                var debitJournalAlloc = journalAllocRes.Result.Find(x => x.JournalEntry._Id == debitEntry._Id);
-                var creditJournalAlloc = journalAllocRes.Result.Find(x => x.JournalEntry._Id == creditEntry._Id);
-
-                debitEntry.Id = debitEntry._Id;
-                creditEntry.Id = creditEntry._Id;
-
-                debitJournalAlloc.Id = debitJournalAlloc._Id;
-                creditJournalAlloc.Id = creditJournalAlloc._Id;
-                creditJournalAlloc.ValueType = (string)debitJournalAlloc.ValueType == "Amount" ? ValueType.Amount : ValueType.Quantity;
-                creditJournalAlloc.Quantity = new() { Quantity = 0 };
-                debitJournalAlloc.Quantity = new() { Quantity = 0 };
-
-                var debitJournal = JournalRequest.
-                    MapToJournalRequestFromState(debitEntry, debitJournalAlloc, JournalType.Debit, (string)request.Org._Id);
-
-                var creditJournal = JournalRequest.
-                    MapToJournalRequestFromState(creditEntry, creditJournalAlloc, JournalType.Credit, (string)request.Org._Id);
-
-                creditJournal.ExchangeRate = 1;
-                creditJournal.SameCurrency = true;
-
-                debitJournal.ExchangeRate = 1;
-                debitJournal.SameCurrency = true;
-
-                var voucherSeriesReq = new SelectRequest()
-                {
-                    Filter = new Dictionary<string, object>
-                    {
-                        ["EntityType"] = "Payment",
-                        ["Payment.Id"] = (string)appIdRes.Result.First().Id,
-                        ["IsActive"] = true
-                    },
-                    Sort = new Sortings()
-                    {
-                        ["_d"] = Order.Descending
-                    },
-                    Take = 1
-                };
-
-                var voucherSeriesRes = await seriesManager.SelectVoucherSeries(request.Copy(voucherSeriesReq));
-
-                if (voucherSeriesRes.Status != System.Net.HttpStatusCode.OK)
-                {
-                    return new ActionResponse<PaymentInfo>()
-                    {
-                        Status = voucherSeriesRes.Status,
-                        StatusText = voucherSeriesRes.StatusText,
-                        ErrorType = voucherSeriesRes.ErrorType,
-                        AdditionalInfo = paymentReq
-                    };
-                }
-
-                var voucherreq = new VoucherRequest()
-                {
-                    MerchantId = (string)request.Org._Id,
-                    userId = (string)request.User._Id,
-                    FormId = (string)solarFormRes.Result.First().Id,
-                    Form = solarFormRes.Result.First(),
-                    DocKey = new()
-                    {
-                        DocDate = new()
-                        {
-                            DocDate = DateTime.UtcNow
-                        },
-                        DocNo = new()
-                        {
-                            DocNo = (string)paymentRes.Result.DocKey.DocNo
-                        }
-                    },
-                    Voucher = new()
-                    {
-                        Description = "This is Payment Voucher",
-                        Account = account,
-                        Date = TimeHelper.ConvertToTimestamp(DateTime.UtcNow),
-                        Reference = paymentRes.Result.Number,
-                        Notes = "This is Payment Voucher",
-                        VoucherType = VoucherType.PaymentAdvance,
-                        Debit = debitJournal,
-                        Credit = creditJournal,
-                        Journals = new()
-                        {
-                            debitJournal,
-                            creditJournal
-                        },
-                        DocKey = new()
-                        {
-                            DocNo = (string)paymentRes.Result.DocKey.DocNo
-                        },
-                    },
-                    AdditionalHeaders = request.AdditionalHeaders
-                };
-
-                if (!((string)request.Org._Id).StartsWith("org_2"))
-                {
-                    paymentreq.Payment.PaymentSource = paymentreq.Payment.Source;
-                    paymentreq.Payment.Source = PaymentSourceType.Localonly;
-
-                    var paymentSeriesFinalRes = await seriesManager.UpdatePaymentSeries(request.Copy(new SelectRequest()
-                    {
-                        EntityId = (string)paymentSeriesRes.Result.First().Id,
-                        Filter = new
-                        {
-                            LastUsedNumber = long.Parse(paymentRes.Result.DocKey.DocNo._Id.Split('-').Last())
-                        }
-                    }));
-
-                    if (paymentSeriesFinalRes.Status != System.Net.HttpStatusCode.OK)
-                    {
-                        return new ActionResponse<PaymentInfo>()
-                        {
-                            Status = paymentSeriesFinalRes.Status,
-                            StatusText = paymentSeriesFinalRes.StatusText,
-                            ErrorType = paymentSeriesFinalRes.ErrorType,
-                            AdditionalInfo = paymentReq
-                        };
-                    }
-
-                    var voucherSeriesFinalRes = await seriesManager.UpdateVoucherSeries(request.Copy(new SelectRequest()
-                    {
-                        EntityId = (string)voucherSeriesRes.Result.First().Id,
-                        Filter = new
-                        {
-                            LastUsedNumber = long.Parse(voucherreq.Voucher.DocKey.DocNo._Id.Split('-').Last())
-                        }
-                    }));
-
-                    if (voucherSeriesFinalRes.Status != System.Net.HttpStatusCode.OK)
-                    {
-                        return new ActionResponse<PaymentInfo>()
-                        {
-                            Status = voucherSeriesFinalRes.Status,
-                            StatusText = voucherSeriesFinalRes.StatusText,
-                            ErrorType = voucherSeriesFinalRes.ErrorType,
-                            AdditionalInfo = paymentReq
-                        };
-                    }
-
-                    var voucherFinalRes = await paymentManager.CreateVoucher(request.Copy(voucherreq));
-
-                    if (voucherFinalRes.Status != System.Net.HttpStatusCode.Created)
-                    {
-                        return new ActionResponse<PaymentInfo>()
-                        {
-                            Status = voucherFinalRes.Status,
-                            StatusText = voucherFinalRes.StatusText,
-                            ErrorType = voucherFinalRes.ErrorType,
-                            AdditionalInfo = paymentReq
-                        };
-                    }
-                }
-
-                SelectRequest payTermReq = new SelectRequest()
-                {
-                    Filter = new Dictionary<string, object>
-                    {
-                        [nameof(Account)] = new
-                        {
-                            _d = (string)account._Id
-                        }
-                    },
-                    Columns = new()
-                    {
-                        new SelectColumn()
-                        {
-                            Name = nameof(Account)
-                        },
-                        new SelectColumn()
-                        {
-                            Name = nameof(Payment)
-                        }
-                    }
-                };
-
-                var paymentTermRes = await paymentTermManager.SelectPaymentTerm(request.Copy(payTermReq));
-
-                if (paymentTermRes.Status != System.Net.HttpStatusCode.OK)
-                {
-                    return new ActionResponse<PaymentInfo>()
-                    {
-                        Status = paymentTermRes.Status,
-                        StatusText = paymentTermRes.StatusText,
-                        ErrorType = paymentTermRes.ErrorType,
-                        AdditionalInfo = paymentReq
-                    };
-                }
-
-                var paymentTermUpdateRes = await paymentTermManager.UpdatePaymentTerm(request.Copy(new PaymentTermRequest()
-                {
-                        EntityId = (string)paymentTermRes.Result.First()._Id,
-                        Payment = paymentTermRes.Result.First().Payment
-                }));
-
-                if (paymentTermUpdateRes.Status != System.Net.HttpStatusCode.OK)
-                {
-                    return new ActionResponse<PaymentInfo>()
-                    {
-                        Status = paymentTermUpdateRes.Status,
-                        StatusText = paymentTermUpdateRes.StatusText,
-                        ErrorType = paymentTermUpdateRes.ErrorType,
-                        AdditionalInfo = paymentReq
-                    };
-                }
-
-                return new ActionResponse<PaymentInfo>(paymentRes.Result);
+                pids.Add(entry.TagName);
             }
-
+            foreach (var entry in newOrgProducts)
+            {
+                productIds.Add(entry.TagName);
+            }
+            List<string> differences = new List<string>();
+            var count = pids.Where((x) => !productIds.Contains(x));
+            if (count.Count() != 0)
+            {
+                differences = pids.Where((x) => !productIds.Contains(x)).ToList();
+            }
             else
             {
-                return new ActionResponse<PaymentInfo>()
-                {
-                    Status = System.Net.HttpStatusCode.NotFound,
-                    StatusText = $"No invoice was Payable.",
-                    ErrorType = ApiErrorCode.DataValidationError,
-                    AdditionalInfo = paymentReq
-                };
+                differences.Add("00001");
             }
-        }
-        catch (System.Exception e)
-        {
-            LogHelper.LogException(e, LOGTAG, null, request.Org._Id, paymentReq._Id, paymentReq.GetType().Name);
 
-            return new ActionResponse<PaymentInfo>
-            {
-                Status = System.Net.HttpStatusCode.InternalServerError,
-                StatusText = request.LocalizerString["err_payment_create"],
-                AdditionalInfo = paymentReq,
-                ErrorType = ApiErrorCode.PaymentValidationFailed
-            };
+            return differences;
         }
+        #endregion Product Alacart Carry Forward
     }
 }
