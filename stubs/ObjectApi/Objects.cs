@@ -1,5 +1,5 @@
 // Stand-in for the Unibase/Galmelio host: the object API's requests and objects. Nothing calls this API: it is here so that
-// CreatePayment in src/Managers/CALBETRAPaymentManager.cs, which nothing calls, compiles.
+// CreatePayment in src/Managers/CALBETRAPaymentManager.CreatePayment.cs, which nothing calls, compiles.
 using Unibase.Platform.Data;
 using Galmelio.Transact.Accounting.Requests;
 

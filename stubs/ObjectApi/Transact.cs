@@ -1,5 +1,5 @@
 // Stand-in for the Unibase/Galmelio host: the object API's payments, allocations, journals, vouchers and payment terms.
-// Nothing calls this API: it is here so that CreatePayment in src/Managers/CALBETRAPaymentManager.cs, which nothing calls, compiles.
+// Nothing calls this API: it is here so that CreatePayment in src/Managers/CALBETRAPaymentManager.CreatePayment.cs, which nothing calls, compiles.
 using Unibase.Platform.Data;
 using Unibase.Platform.Objects.Data;
 using ObjectSelectRequest = Unibase.Platform.Objects.Data.SelectRequest;
