@@ -36,24 +36,24 @@ namespace CALBETRA.Providers.ActionProviders
             var dictObj = (IDictionary<string, object>)obj;
             var res = new FormActionResponse();
             res.PkValue = defaultPKValue;
-            IIntegratorManager _integrationmgr = DependencyConfig.Resolve<IIntegratorManager>();
+            IIntegratorManager integrationManager = DependencyConfig.Resolve<IIntegratorManager>();
             if (iscreateform)
             {
                 dynamic dcobject = new ExpandoObject();
                 dcobject.dcid = defaultPKValue;
                 ExecuteService executeService = new ExecuteService();
                 executeService.PayLoad = dcobject as ExpandoObject;
-                var result = await _integrationmgr.ExecuteRequestByServiceCodeAsync(request, "calbetra_ftp_order", executeService);
+                var result = await integrationManager.ExecuteRequestByServiceCodeAsync(request, "calbetra_ftp_order", executeService);
                 if (result.Status == ResponseStatus.Error)
                 {
                     return ActionResponse<FormActionResponse>.CreateErrorResponse("417", result.Message.ToString());
                 }
             }
 
-            var formAction_res = new FormActionResponse();
-            formAction_res.Obj = dictObj as ExpandoObject;
-            formAction_res.PkValue = defaultPKValue;
-            return ActionResponse<FormActionResponse>.CreateSuccessResponse("success", formAction_res);
+            var formResponse = new FormActionResponse();
+            formResponse.Obj = dictObj as ExpandoObject;
+            formResponse.PkValue = defaultPKValue;
+            return ActionResponse<FormActionResponse>.CreateSuccessResponse("success", formResponse);
 
         }
 

@@ -86,7 +86,7 @@ namespace CALBETRA.Providers.ActionProviders
                 dynamic parameters = string.Empty;
                 int dctypeid = 0;
                 bool istransfer = false;
-                string Description = string.Empty;
+                string description = string.Empty;
                 long LobId = 0;
                 long BranchId = 0;
                 dynamic pkid = 0;
@@ -107,9 +107,9 @@ namespace CALBETRA.Providers.ActionProviders
                     InstalledAppId = (long)parameters["installedappid"];
                     if (parameters.ContainsKey("description"))
                     {
-                        Description = parameters["description"];
+                        description = parameters["description"];
                     }
-                    if (dctypeid == 2 && !istransfer && !string.IsNullOrEmpty(Description) && Description != "0")
+                    if (dctypeid == (int)Enums.DcType.Purchase && !istransfer && !string.IsNullOrEmpty(description) && description != "0")
                     {
                         var apiLogReq = new ApiLog();
                         apiLogReq.StatusCode = 0;
@@ -127,7 +127,7 @@ namespace CALBETRA.Providers.ActionProviders
                         var _reminderManager = Unibase.Dependency.DependencyConfig.Resolve<IReminderManager>();
                         await _reminderManager.RunUnibaseTaskAsync<object>(newactionRequest, "Auto Invoice ", () =>
                         {
-                            return _dcManager.AutoInvoice(newactionRequest, Description, pkid, apiLogId);
+                            return _dcManager.AutoInvoice(newactionRequest, description, pkid, apiLogId);
                         }, true, InstalledAppId);
                     }
                 }

@@ -88,7 +88,7 @@ namespace CALBETRA.Providers.ActionProviders
                     string expandoValue = JsonSerializer.Serialize(obj).ToLower();
                     returnexpandoObj["description"] = expandoValue;
                     returnexpandoObj["refdate"] = Convert.ToDateTime(DateTime.UtcNow.ToString("yyyy-MM-dd"));
-                    returnexpandoObj["dctypeid"] = 2;
+                    returnexpandoObj["dctypeid"] = (int)Enums.DcType.Purchase;
                     returnexpandoObj["istransfer"] = false;
 
                     var BranchId = 0L;
@@ -195,13 +195,13 @@ namespace CALBETRA.Providers.ActionProviders
                                 return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "DcDate is Mandatory");
 
                             //Dc Item Insert
-                            dynamic dynamicObject = new ExpandoObject();
+                            dynamic itemsJson = new ExpandoObject();
                             if (expandoObj.ContainsKey("invoiceitems"))
-                                dynamicObject = expandoObj["invoiceitems"].ToString();
+                                itemsJson = expandoObj["invoiceitems"].ToString();
                             else
-                                dynamicObject = expandoObj["dcitems"].ToString();
+                                itemsJson = expandoObj["dcitems"].ToString();
 
-                            var invoiceItems = Unibase.Core.Helpers.JsonHelper.DeserializeJson(dynamicObject, typeof(List<ExpandoObject>));
+                            var invoiceItems = Unibase.Core.Helpers.JsonHelper.DeserializeJson(itemsJson, typeof(List<ExpandoObject>));
 
                             var dcitemsObject = new List<Galmelio.Transact.Inventory.Infos.DcItem>();
                             List<long> DcItemIds = new List<long>();
@@ -215,7 +215,7 @@ namespace CALBETRA.Providers.ActionProviders
                                 {
                                     var keyName = key.Key;
                                     var value = key.Value;
-                                    (dcItemExpandoObj as IDictionary<String, Object>).Add(keyName.ToLower(), value);
+                                    dcItemExpandoObj.Add(keyName.ToLower(), value);
                                 }
 
                                 if (dcItemExpandoObj.ContainsKey("materialcode"))
@@ -282,7 +282,7 @@ namespace CALBETRA.Providers.ActionProviders
                                 firstStageId = stageResult.Result.StageId;
                             }
 
-                            var updatedStatusCpd = new Dictionary<string, object>() {
+                            var updatedValues = new Dictionary<string, object>() {
                                 { "lastupdatedby",request.Identity.UserId},
                                 {"lastupdateddate",DateTime.UtcNow },
                                 {"description",expandoValue },
@@ -291,7 +291,7 @@ namespace CALBETRA.Providers.ActionProviders
                                 {"dcdate",Convert.ToDateTime(expandoObj["dcdate"].ToString()) }
                             };
                             var update = new Unibase.Data.Sql.Update("galmeliotransact_dcs")
-                                                  .Values(updatedStatusCpd)
+                                                  .Values(updatedValues)
                                                   .Where(Unibase.Data.Expressions.Exp.Eq("dcid", existingDcDoc.Result.DcId));
                             var returnUpdateResult = await BaseManager._repository.ExecuteAsync(request, update);
                             if (returnUpdateResult.Status == ResponseStatus.Error)
@@ -312,11 +312,11 @@ namespace CALBETRA.Providers.ActionProviders
                             {
                                 var statusId = 0;
                                 var orderResult = await orderManager.GetOrderAsync(selectRequest, OrderID);
-                                var _orderItemsresult = await orderManager._GetOrderItemsAsync(selectRequest, OrderID);
+                                var orderItemsResult = await orderManager._GetOrderItemsAsync(selectRequest, OrderID);
                                 decimal orderItemQty = 0;
-                                if (_orderItemsresult.Result != null)
+                                if (orderItemsResult.Result != null)
                                 {
-                                    orderItemQty = _orderItemsresult.Result.Sum(oi => oi.Quantity);
+                                    orderItemQty = orderItemsResult.Result.Sum(oi => oi.Quantity);
                                 }
 
                                 var dcitemsresult = await dcManager.GetDcItembydcIdAsync(selectRequest, existingDcDoc.Result.DcId);
@@ -393,8 +393,8 @@ namespace CALBETRA.Providers.ActionProviders
 
                     if (expandoObj.ContainsKey("shipfrom"))
                     {
-                        string contactEmail = expandoObj["shipfrom"].ToString();
-                        var result = await companyManager.GetBranchbyCodeAsync(selectRequest, contactEmail);
+                        string shipFromCode = expandoObj["shipfrom"].ToString();
+                        var result = await companyManager.GetBranchbyCodeAsync(selectRequest, shipFromCode);
                         if (result.Result != null)
                         {
                             BranchId = result.Result.BranchId;
@@ -404,7 +404,7 @@ namespace CALBETRA.Providers.ActionProviders
                         }
                         else
                         {
-                            return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "ShipFrom Portal " + contactEmail + " Not Found");
+                            return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "ShipFrom Portal " + shipFromCode + " Not Found");
                         }
                     }
                     else
@@ -412,8 +412,7 @@ namespace CALBETRA.Providers.ActionProviders
                         return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "Ship From is Mandatory");
                     }
 
-                    var contactId = organizationId;
-                    var addressResult = await addressManager.GetAddressesByContactIdAsync(selectRequest, contactId);
+                    var addressResult = await addressManager.GetAddressesByContactIdAsync(selectRequest, organizationId);
                     if (addressResult.Result.Count > 0)
                     {
                         returnexpandoObj["billtoaddressid"] = addressResult.Result[0].ContactAddressId;
@@ -429,12 +428,12 @@ namespace CALBETRA.Providers.ActionProviders
                     {
                         var tempObj1 = obj;
 
-                        dynamic dynamicObject1 = new ExpandoObject();
+                        dynamic itemsJson = new ExpandoObject();
                         if (expandoObj.ContainsKey("invoiceitems"))
-                            dynamicObject1 = expandoObj["invoiceitems"].ToString();
+                            itemsJson = expandoObj["invoiceitems"].ToString();
                         else
-                            dynamicObject1 = expandoObj["dcitems"].ToString();
-                        var invoiceItems = Unibase.Core.Helpers.JsonHelper.DeserializeJson(dynamicObject1, typeof(List<ExpandoObject>));
+                            itemsJson = expandoObj["dcitems"].ToString();
+                        var invoiceItems = Unibase.Core.Helpers.JsonHelper.DeserializeJson(itemsJson, typeof(List<ExpandoObject>));
 
                         var dcitems = new List<Galmelio.Transact.Inventory.Infos.DcItem>();
                         var count = 0;
@@ -450,7 +449,7 @@ namespace CALBETRA.Providers.ActionProviders
                             {
 
                                 var keyName = key.Key;
-                                (dynamicObj as IDictionary<String, Object>).Add(keyName.ToLower(), key.Value);
+                                dynamicObj.Add(keyName.ToLower(), key.Value);
                             }
                             if (dynamicObj.ContainsKey("materialcode"))
                             {
@@ -539,11 +538,11 @@ namespace CALBETRA.Providers.ActionProviders
                         return ActionResponse<FormActionResponse>.CreateErrorResponse("1", "Series Not Found");
                     }
 
-                    var ExpandoReturn = new FormActionResponse();
-                    ExpandoReturn.Obj = returnexpandoObj as System.Dynamic.ExpandoObject;
-                    ExpandoReturn.PkValue = PkValue;
+                    var formResponse = new FormActionResponse();
+                    formResponse.Obj = returnexpandoObj as System.Dynamic.ExpandoObject;
+                    formResponse.PkValue = PkValue;
 
-                    return ActionResponse<FormActionResponse>.CreateSuccessResponse("Success", ExpandoReturn);
+                    return ActionResponse<FormActionResponse>.CreateSuccessResponse("Success", formResponse);
                 }
                 else
                 {
@@ -560,11 +559,11 @@ namespace CALBETRA.Providers.ActionProviders
                             requestObj["stageid"] = resultStage.Result.StageId;
                         }
                     }
-                    var ExpandoReturn2 = new FormActionResponse();
-                    ExpandoReturn2.Obj = requestObj as System.Dynamic.ExpandoObject;
-                    ExpandoReturn2.PkValue = PkValue;
+                    var formResponse = new FormActionResponse();
+                    formResponse.Obj = requestObj as System.Dynamic.ExpandoObject;
+                    formResponse.PkValue = PkValue;
 
-                    return ActionResponse<FormActionResponse>.CreateSuccessResponse("Success", ExpandoReturn2);
+                    return ActionResponse<FormActionResponse>.CreateSuccessResponse("Success", formResponse);
                 }
             }
             else

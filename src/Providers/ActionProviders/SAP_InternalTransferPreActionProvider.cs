@@ -36,14 +36,14 @@ namespace CALBETRA.Providers.ActionProviders
             var defaultPKValue = providerObject.DefaultPKValue;
             SelectRequest selectRequest = SelectRequest.FromRequest(request);
 
-            IDictionary<string, object> exepndoteItem = item;
+            IDictionary<string, object> expandoItem = item;
 
-            if (exepndoteItem.ContainsKey("isintegration"))
+            if (expandoItem.ContainsKey("isintegration"))
             {
-                if (exepndoteItem.ContainsKey("istransfer") && Convert.ToBoolean(exepndoteItem["istransfer"].ToString()))
+                if (expandoItem.ContainsKey("istransfer") && Convert.ToBoolean(expandoItem["istransfer"].ToString()))
                 {
                     IDictionary<string, dynamic> requestItem = new ExpandoObject();
-                    foreach (var value in exepndoteItem)
+                    foreach (var value in expandoItem)
                     {
                         string key = value.Key;
                         var properties = value.Value;
@@ -119,8 +119,7 @@ namespace CALBETRA.Providers.ActionProviders
                     if (requestItem.ContainsKey("purchasetransferno"))
                     {
                         var refNo = requestItem["purchasetransferno"].ToString();
-                        var refNo1 = requestItem["purchasetransferno"].ToString();
-                        var purchaseDcResponse = await dcManager.GetDcByRefNoAsync(selectRequest, refNo1, 1);
+                        var purchaseDcResponse = await dcManager.GetDcByRefNoAsync(selectRequest, refNo, 1);
 
                         if (cancelled == true && purchaseDcResponse.Result != null)
                         {
@@ -210,8 +209,8 @@ namespace CALBETRA.Providers.ActionProviders
                         {
                             Galmelio.Transact.Inventory.Requests.DcItem dcItem = new Galmelio.Transact.Inventory.Requests.DcItem();
                             IDictionary<string, object> itemproperty = new ExpandoObject();
-                            var itemproertys = value as IDictionary<string, object>;
-                            foreach (var value1 in itemproertys)
+                            var sourceItem = value as IDictionary<string, object>;
+                            foreach (var value1 in sourceItem)
                             {
                                 string key = value1.Key;
                                 var properties = value1.Value;
@@ -307,28 +306,28 @@ namespace CALBETRA.Providers.ActionProviders
                 }
 
                 FormActionResponse response2 = new FormActionResponse();
-                response2.Obj = exepndoteItem as ExpandoObject;
+                response2.Obj = expandoItem as ExpandoObject;
                 response2.PkValue = defaultPKValue;
 
                 return ActionResponse<FormActionResponse>.CreateSuccessResponse("Success", response2);
             }
 
-            if (exepndoteItem.ContainsKey("transfertype"))
+            if (expandoItem.ContainsKey("transfertype"))
             {
-                dynamic type = Convert.ToInt32(exepndoteItem["transfertype"].ToString());
+                dynamic type = Convert.ToInt32(expandoItem["transfertype"].ToString());
                 if (type != 0)
                 {
                     if (type == 1)
-                        exepndoteItem["dctypeid"] = 1;
+                        expandoItem["dctypeid"] = 1;
                     else if (type == 2)
-                        exepndoteItem["dctypeid"] = 2;
+                        expandoItem["dctypeid"] = 2;
 
-                    exepndoteItem["istransfer"] = false;
+                    expandoItem["istransfer"] = false;
                 }
             }
 
             FormActionResponse response3 = new FormActionResponse();
-            response3.Obj = exepndoteItem as ExpandoObject;
+            response3.Obj = expandoItem as ExpandoObject;
             response3.PkValue = defaultPKValue;
 
             return ActionResponse<FormActionResponse>.CreateSuccessResponse("Success", response3);

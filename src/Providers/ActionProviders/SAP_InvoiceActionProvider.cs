@@ -96,7 +96,7 @@ namespace CALBETRA.Providers.ActionProviders
                     IOrderManager orderManager = DependencyConfig.Resolve<IOrderManager>();
                     IDcManager dcManager = DependencyConfig.Resolve<IDcManager>();
                     CALBETRA.Managers.IContactManager _calbetraContactManager = DependencyConfig.Resolve<CALBETRA.Managers.IContactManager>();
-                    Galmelio.CRM.Contacts.Managers.IContactManager _ContactManager = DependencyConfig.Resolve<Galmelio.CRM.Contacts.Managers.IContactManager>();
+                    Galmelio.CRM.Contacts.Managers.IContactManager contactManager = DependencyConfig.Resolve<Galmelio.CRM.Contacts.Managers.IContactManager>();
                     IAddressManager addrManager = DependencyConfig.Resolve<IAddressManager>();
                     IPaymentTermManager ptermManager = DependencyConfig.Resolve<IPaymentTermManager>();
                     ITaxManager taxManager = DependencyConfig.Resolve<ITaxManager>();
@@ -134,7 +134,7 @@ namespace CALBETRA.Providers.ActionProviders
                                 req.OrganizationId = orderinfo.Result.OrganizationId;
                                 req.OrganizationName = orderinfo.Result.OrganizationName;
                                 req.LobId = orderinfo.Result.LobId;
-                                req.InvoiceTypeId = 1;
+                                req.InvoiceTypeId = (int)InvoiceType.SalesInvoice;
                             }
                         }
 
@@ -149,7 +149,7 @@ namespace CALBETRA.Providers.ActionProviders
                         if (OrganizationId != 0)
                         {
                             req.OrganizationId = OrganizationId;
-                            var contactInfo = await _ContactManager.GetOrganizationAsync(srequest, OrganizationId);
+                            var contactInfo = await contactManager.GetOrganizationAsync(srequest, OrganizationId);
                             if (contactInfo.Result != null)
                             {
                                 req.OrgContactId = contactInfo.Result.DefaultOrgContactId;
@@ -171,7 +171,7 @@ namespace CALBETRA.Providers.ActionProviders
                         req.OrderId = 0;
                         req.SalesPersonId = request.Identity.UserId;
                         req.PaymentMethodId = 0;
-                        req.InvoiceTypeId = 1;
+                        req.InvoiceTypeId = (int)InvoiceType.SalesInvoice;
                         req.AutoDc = false;
                     }
 
@@ -304,7 +304,7 @@ namespace CALBETRA.Providers.ActionProviders
                         string taxgroupname = "";
                         if (item.IGST > 0 && item.TaxRate != 0)
                         {
-                            taxgroupname = req.InvoiceTypeId == 1 ? "Output IGST " + Convert.ToInt32(item.TaxRate).ToString() + "%" : "Input IGST " + Convert.ToInt32(item.TaxRate).ToString() + "%";
+                            taxgroupname = req.InvoiceTypeId == (int)InvoiceType.SalesInvoice ? "Output IGST " + Convert.ToInt32(item.TaxRate).ToString() + "%" : "Input IGST " + Convert.ToInt32(item.TaxRate).ToString() + "%";
                             taxgroupnfo = await taxManager.GetTaxGroupByNameAsync(srequest, taxgroupname);
                             if (taxgroupnfo.Result != null)
                                 itemreq.TaxGroupId = taxgroupnfo.Result.TaxGroupId;
@@ -315,7 +315,7 @@ namespace CALBETRA.Providers.ActionProviders
                         }
                         else if (item.CGST > 0 && Convert.ToInt32(item.TaxRate) != 0)
                         {
-                            taxgroupname = req.InvoiceTypeId == 1 ? "Output GST " + Convert.ToInt32(item.TaxRate).ToString() + "%" : "Input GST " + Convert.ToInt32(item.TaxRate).ToString() + "%";
+                            taxgroupname = req.InvoiceTypeId == (int)InvoiceType.SalesInvoice ? "Output GST " + Convert.ToInt32(item.TaxRate).ToString() + "%" : "Input GST " + Convert.ToInt32(item.TaxRate).ToString() + "%";
                             taxgroupnfo = await taxManager.GetTaxGroupByNameAsync(srequest, taxgroupname);
                             if (taxgroupnfo.Result != null)
                                 itemreq.TaxGroupId = taxgroupnfo.Result.TaxGroupId;
@@ -355,16 +355,16 @@ namespace CALBETRA.Providers.ActionProviders
 
                         var Taxes = new List<AmountTax>();
 
-                        var Taxs = await taxManager.GetTaxesAsync(srequest, itemreq.TaxGroupId);
-                        if (Taxs.Result.Count > 0)
+                        var taxesResult = await taxManager.GetTaxesAsync(srequest, itemreq.TaxGroupId);
+                        if (taxesResult.Result.Count > 0)
                         {
                             if (item.IGST == 0)
                             {
-                                if (Taxs.Result != null)
+                                if (taxesResult.Result != null)
                                 {
 
 
-                                    foreach (Tax ob in Taxs.Result)
+                                    foreach (Tax ob in taxesResult.Result)
                                     {
                                         AmountTax amountTax = new AmountTax();
                                         amountTax.AccountId = ob.LedgerId;
@@ -389,17 +389,17 @@ namespace CALBETRA.Providers.ActionProviders
                             else
                             {
                                 AmountTax amountTax = new AmountTax();
-                                amountTax.AccountId = Taxs.Result[0].LedgerId;
+                                amountTax.AccountId = taxesResult.Result[0].LedgerId;
                                 amountTax.AssessableAmount = item.AssessableAmount;
                                 amountTax.TaxAmount = item.IGST + item.CGST + item.SGST;
                                 amountTax.Description = "";
-                                amountTax.TaxCodeId = Taxs.Result[0].TaxCodeId;
-                                amountTax.TaxCodeName = Taxs.Result[0].TaxCodeName;
+                                amountTax.TaxCodeId = taxesResult.Result[0].TaxCodeId;
+                                amountTax.TaxCodeName = taxesResult.Result[0].TaxCodeName;
                                 amountTax.Rate = item.TaxRate;
 
-                                if (Taxs.Result[0].IsBranchWiseLedger)
+                                if (taxesResult.Result[0].IsBranchWiseLedger)
                                 {
-                                    var branchwiseledgerinfo = await taxManager.GetBranchWiseLedgerAsync(srequest, Taxs.Result[0].TaxId, req.BranchId);
+                                    var branchwiseledgerinfo = await taxManager.GetBranchWiseLedgerAsync(srequest, taxesResult.Result[0].TaxId, req.BranchId);
                                     if (branchwiseledgerinfo.Result != null)
                                         amountTax.AccountId = branchwiseledgerinfo.Result.LedgerId;
                                 }
@@ -410,7 +410,7 @@ namespace CALBETRA.Providers.ActionProviders
                         InvoiceItemlist.Add(itemreq);
                     }
 
-                    var manager = await _ContactManager.GetManagerAsync(srequest,req.LobId, req.ShipToAddressId);
+                    var manager = await contactManager.GetManagerAsync(srequest,req.LobId, req.ShipToAddressId);
                     if (manager.Result != null && dcinfo.Result == null)
                     {
                         req.SalesPersonId = manager.Result.EmployeeId;
@@ -448,7 +448,7 @@ namespace CALBETRA.Providers.ActionProviders
                     expando["waybillno"] = " ";
                     expando["refid"] = "0";
                     expando["systemnotes"] = " ";
-                    req.InvoiceTypeId = 1;
+                    req.InvoiceTypeId = (int)InvoiceType.SalesInvoice;
                     req.InvoiceTypeName =InvoiceType.SalesInvoice.ToString();
                     expando["invoicetypename"] = req.InvoiceTypeName;
                     expando["refno"] = Invoice.DeliveryNumber;

@@ -125,8 +125,8 @@ namespace CALBETRA.Providers.ActionProviders
                     else
                     {
                         var orderInfo = new Order();
-                        var RowProperties = typeof(Order).GetProperties();
-                        foreach (var prop in RowProperties)
+                        var orderProperties = typeof(Order).GetProperties();
+                        foreach (var prop in orderProperties)
                         {
                             var value = prop.GetValue(orderInfo);
                             if (!eobj.ContainsKey(prop.Name.ToLower()))
@@ -230,14 +230,14 @@ namespace CALBETRA.Providers.ActionProviders
                 {
                     dynamic orderItemsObj = reqObjLower["orderitems"].ToString();
                     dynamic expandoObjList = JsonHelper.DeserializeJson(orderItemsObj, typeof(List<ExpandoObject>));
-                    var OrderItems = new List<OrderItem>();
+                    var orderItems = new List<OrderItem>();
                     int itemCount = 0;
                     foreach (dynamic s in expandoObjList)
                     {
                         var orderitem = new OrderItem();
                         IDictionary<string, object> items = new ExpandoObject();
-                        var rowitemasdic = s as IDictionary<string, dynamic>;
-                        foreach (var item in rowitemasdic)
+                        var rowItem = s as IDictionary<string, dynamic>;
+                        foreach (var item in rowItem)
                         {
                             items.Add(item.Key.ToLower(), item.Value);
                         }
@@ -311,7 +311,7 @@ namespace CALBETRA.Providers.ActionProviders
                                 }
                                 eobj["lobid"] = lobId;
                                 itemCount++;
-                                OrderItems.Add(orderitem);
+                                orderItems.Add(orderitem);
 
                             }
                             else
@@ -326,7 +326,7 @@ namespace CALBETRA.Providers.ActionProviders
                         }
                     }
                     //Json Serialise
-                    eobj["OrderItems"] = JsonSerializer.Serialize(OrderItems);
+                    eobj["OrderItems"] = JsonSerializer.Serialize(orderItems);
                     eobj["orderitemid"] = 0;
                     eobj["OrderNo"] = orderNo;
 
