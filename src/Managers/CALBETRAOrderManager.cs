@@ -96,14 +96,14 @@ namespace CALBETRA.Managers
                     }
 
 
-                    decimal packsize = Math.Floor(packs / (OrderItemObj.PackCount * OrderItemObj.PackSize));
+                    decimal wholePacks = Math.Floor(packs / (OrderItemObj.PackCount * OrderItemObj.PackSize));
 
-                    decimal pieces = RoundHelper.AwayFromZero(((packs - packsize * OrderItemObj.PackCount * OrderItemObj.PackSize) / OrderItemObj.PackSize), 0);
+                    decimal pieces = RoundHelper.AwayFromZero(((packs - wholePacks * OrderItemObj.PackCount * OrderItemObj.PackSize) / OrderItemObj.PackSize), 0);
                     var TargetOrderItem = new Galmelio.Transact.Orders.Requests.OrderItem()
                     {
                         PackCount = OrderItemObj.PackCount,
                         PackSize = OrderItemObj.PackSize,
-                        Packs = packsize,
+                        Packs = wholePacks,
                         Pieces = pieces,
                         UnitPrice = OrderItemObj.UnitPrice,
                         UnitPriceWithOutTax = OrderItemObj.UnitPrice,
@@ -145,7 +145,7 @@ namespace CALBETRA.Managers
                         { "rowdiscount", TotalDiscount },
                         { "quantity", packs},
                         { "statusid", orderstatusId},
-                        {"packs",packsize},
+                        {"packs",wholePacks},
                         {"pieces",pieces}
                        }).Where(Exp.Eq("orderitemid", OrderItemId));
                     var resp = await repo.ExecuteAsync(arequest, cmd);

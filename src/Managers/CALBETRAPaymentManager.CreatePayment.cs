@@ -85,7 +85,7 @@ internal partial class CALBETRAPaymentManager : BaseManager, ISPRLPaymentManager
                 };
             }
 
-            // Fetch Solar Payment Form
+            // Fetch System Payment Form
             formSelect = new SelectRequest()
             {
                 Filter = new
@@ -106,9 +106,9 @@ internal partial class CALBETRAPaymentManager : BaseManager, ISPRLPaymentManager
                 IncludeStates = true
             };
 
-            var solarFormRes = await formManager.Select(request.Copy(formSelect));
+            var systemFormRes = await formManager.Select(request.Copy(formSelect));
 
-            if (solarFormRes.Status != System.Net.HttpStatusCode.OK)
+            if (systemFormRes.Status != System.Net.HttpStatusCode.OK)
             {
                 return new ActionResponse<PaymentInfo>()
                 {
@@ -204,7 +204,7 @@ internal partial class CALBETRAPaymentManager : BaseManager, ISPRLPaymentManager
                     $"SELECT ACCT_ID '{nameof(Account.Id)}', ACCT_NAME '{nameof(Account.AccountName)}', ACCT_PrefCURR '{nameof(Account.PreferredCurrency)}' FROM SYSTBL_PTN WHERE ACCT_ID = @0",
                     ("0", request.Org._Id)) select sql).FirstOrDefault();
 
-                var paymentreq = new PaymentRequest
+                var paymentRequest = new PaymentRequest
                 {
                     MerchantId = (string)request.Org._Id,
                     userId = (string)request.User._Id,
@@ -253,10 +253,10 @@ internal partial class CALBETRAPaymentManager : BaseManager, ISPRLPaymentManager
                         },
                         TransactionReference = (string)alloc._Id
                     };
-                    paymentreq.Payment.AllocationInline.Add(finalAlloc);
+                    paymentRequest.Payment.AllocationInline.Add(finalAlloc);
                 }
 
-                var paymentRes = await paymentManager.Create(request.Copy(paymentreq));
+                var paymentRes = await paymentManager.Create(request.Copy(paymentRequest));
 
                 if (paymentRes.Status != System.Net.HttpStatusCode.Created)
                 {
@@ -509,8 +509,8 @@ internal partial class CALBETRAPaymentManager : BaseManager, ISPRLPaymentManager
                 {
                     MerchantId = (string)request.Org._Id,
                     userId = (string)request.User._Id,
-                    FormId = (string)solarFormRes.Result.First().Id,
-                    Form = solarFormRes.Result.First(),
+                    FormId = (string)systemFormRes.Result.First().Id,
+                    Form = systemFormRes.Result.First(),
                     DocKey = new()
                     {
                         DocDate = new()
@@ -547,8 +547,8 @@ internal partial class CALBETRAPaymentManager : BaseManager, ISPRLPaymentManager
 
                 if (!((string)request.Org._Id).StartsWith("org_2"))
                 {
-                    paymentreq.Payment.PaymentSource = paymentreq.Payment.Source;
-                    paymentreq.Payment.Source = PaymentSourceType.Localonly;
+                    paymentRequest.Payment.PaymentSource = paymentRequest.Payment.Source;
+                    paymentRequest.Payment.Source = PaymentSourceType.Localonly;
 
                     var paymentSeriesFinalRes = await seriesManager.UpdatePaymentSeries(request.Copy(new SelectRequest()
                     {

@@ -149,25 +149,25 @@ namespace CALBETRA.Managers
             var CKS = ((IDictionary<String, Object>)TObj)["CKS"].ToString();
             if (CKS != await ComputeSha256Hash("YOUR_MERCHANT_ID" + RID + TRN + STC + RMK + "YOUR_CHECKSUM_KEY"))
                 return ActionResponse.CreateErrorResponse("417", "Invalid checksum");
-            int statusMessage = 0;
+            int paymentStatusId = 0;
             if (RMK == "success")
             {
-                statusMessage = 1;
+                paymentStatusId = 1;
             }
             else if (RMK == "pending")
             {
-                statusMessage = 2;
+                paymentStatusId = 2;
             }
             else if (RMK == "failure")
             {
-                statusMessage = 3;
+                paymentStatusId = 3;
             }
 
 
             var update = new Update("galmeliotransact_sprlpayments")
                .Values(new Dictionary<string, object>
                {
-                  {"Paymentstatusid",statusMessage},
+                  {"Paymentstatusid",paymentStatusId},
                   {"paymentmode",PMD},
                   {"referencenumber",BRN},
                   {"corporateid",CID},
@@ -182,7 +182,7 @@ namespace CALBETRA.Managers
             ActionResponse response = await _repository.ExecuteAsync(arequest, update);
 
 
-            if (response.Status == ResponseStatus.Success && statusMessage == 1)
+            if (response.Status == ResponseStatus.Success && paymentStatusId == 1)
             {
                 var select = new Select()
                     .AllColumns()
@@ -227,8 +227,8 @@ namespace CALBETRA.Managers
                 long installedAppId = Convert.ToInt64(dt.Rows[0]["installedappid"].ToString());
                 var versionguId = (dt.Rows[0]["versionguid"].ToString());
                 ///get org contactinfo
-                long contactid = sRequest.Identity.UserId;
-                Unibase.Platform.Data.SelectResponse<Galmelio.CRM.Contacts.Infos.OrgContact> orgContactRes = await _orgContactManager.GetOrgContactAsync(sRequest, contactid);
+                long userId = sRequest.Identity.UserId;
+                Unibase.Platform.Data.SelectResponse<Galmelio.CRM.Contacts.Infos.OrgContact> orgContactRes = await _orgContactManager.GetOrgContactAsync(sRequest, userId);
                 long contactId = orgContactRes.Result.OrganizationId;
                 long branchid = sRequest.Identity.Settings != null && sRequest.Identity.GetSetting("branchid") != null ? Convert.ToInt64(sRequest.Identity.GetSetting("branchid").SettingValue) : 0;
                 int journalTypeId = 6;//journaltypeId6=payment
@@ -275,14 +275,14 @@ namespace CALBETRA.Managers
                 };
 
                 ActionResponse updateStage = new ActionResponse(); /// Initial
-                ActionResponse<Galmelio.Transact.Payments.Infos.Payment> PaymentInoicedata = await SaveCALBETRAPaymentAsync(arequest, Paymentreq);
-                if (PaymentInoicedata.Status == ResponseStatus.Failure)
+                ActionResponse<Galmelio.Transact.Payments.Infos.Payment> savePaymentResponse = await SaveCALBETRAPaymentAsync(arequest, Paymentreq);
+                if (savePaymentResponse.Status == ResponseStatus.Failure)
                 {
                     if (requestTrans.StartedLocal) await arequest.RollbackTransactionAsync();
-                    updateStage = ActionResponse.CreateErrorResponse(PaymentInoicedata.Code, PaymentInoicedata.Message);
+                    updateStage = ActionResponse.CreateErrorResponse(savePaymentResponse.Code, savePaymentResponse.Message);
                 }
                 /// Optional
-                if (PaymentInoicedata.Status == ResponseStatus.Success)
+                if (savePaymentResponse.Status == ResponseStatus.Success)
                     updateStage = await _PaymentManager.UpdatePaymentStageAsync(arequest, invoiceid, true);
                 if (updateStage.Status == ResponseStatus.Failure)
                 {

@@ -20,7 +20,7 @@ namespace CALBETRA.Managers
     {
         public async Task<ActionResponse> GetCreatePaymentRequest(ActionRequest arequest, dynamic obj)
         {
-            var brequest = new SelectRequest(arequest.Transaction) { Identity = arequest.Identity };
+            var selectRequest = new SelectRequest(arequest.Transaction) { Identity = arequest.Identity };
             var userId = arequest.Identity.UserId;
             var username = arequest.Identity.Name;
             var _appManager = DependencyConfig.Resolve<IAppManager>();
@@ -29,27 +29,27 @@ namespace CALBETRA.Managers
             var objdict = obj as IDictionary<string, object>;
 
             string invoiceNos = objdict["InvoiceNo"].ToString();
-            var filter = brequest.Filter();
+            var filter = selectRequest.Filter();
             if (invoiceNos != ",")
             {
                 var invoiceNosArray = invoiceNos.Split(',', StringSplitOptions.None).Where(x => !string.IsNullOrEmpty(x)).ToArray().Select(long.Parse).ToArray();
                 filter = filter & Exp.In(Invoice.Property.InvoiceId.ToString(), invoiceNosArray);
             }
-            brequest.Filter(filter);
-            var invoices = await _repository.GetListAsync<Invoice>(brequest);
+            selectRequest.Filter(filter);
+            var invoices = await _repository.GetListAsync<Invoice>(selectRequest);
 
-            var response1 = new SelectResponse<List<JournalAlloc>>();
+            var duesResponse = new SelectResponse<List<JournalAlloc>>();
             if (invoiceNos != ",")
             {
                 var invoiceids = invoiceNos.Split(',', StringSplitOptions.None).Where(x => !string.IsNullOrEmpty(x)).ToList().Select(long.Parse).ToList();
 
-                response1 = await GetDuesComponentDataAsync(brequest, invoiceids);
+                duesResponse = await GetDuesComponentDataAsync(selectRequest, invoiceids);
 
             }
 
 
 
-            // CALBETRA requirement - check for each invoiceids with status not failed 
+            // refuse invoices that already have a successful payment (payment status 1)
 
 
             if (invoices.Result != null)
@@ -58,13 +58,13 @@ namespace CALBETRA.Managers
 
                 var invoiceidsloop = invoiceNos.Split(',', StringSplitOptions.None).Where(x => !string.IsNullOrEmpty(x)).ToList().Select(long.Parse).ToList();
 
-                var filter1 = brequest.Filter();
+                var filter1 = selectRequest.Filter();
                 filter1 = filter1 & Exp.Eq(PaymentItems.Property.PaymentStatusId.ToString(), 1);
                 filter1 = filter1 & Exp.In(PaymentItems.Property.InvoiceId.ToString(), invoiceidsloop);
-                brequest.Filter(filter1);
+                selectRequest.Filter(filter1);
 
 
-                var PaymentItemsList = await _repository.GetListAsync<PaymentItems>(brequest);
+                var PaymentItemsList = await _repository.GetListAsync<PaymentItems>(selectRequest);
                 if (PaymentItemsList.Result.Count > 0)
                 {
                     var duplicateInvoiceItems = string.Join("|", PaymentItemsList.Result.Select(p => p.InvoiceNo));
@@ -72,13 +72,13 @@ namespace CALBETRA.Managers
                 }
 
 
-                #region CALBETRA LIVE
+                #region Gateway payment and enquiry requests
 
-                var amount = response1.Result.Sum(x => x.Credit);
+                var amount = duesResponse.Result.Sum(x => x.Credit);
                 var RID = "BIZ" + objdict["RID"].ToString();
                 var CRN = objdict["CRN"].ToString();
                 var TRA = amount;
-                var SAPCIN = await _contactManager.GetSapCinAsync(brequest, userId);
+                var SAPCIN = await _contactManager.GetSapCinAsync(selectRequest, userId);
                 var SAPCOUNTER = !string.IsNullOrEmpty(SAPCIN) ? SAPCIN : "000001";
                 var RE4 = username;
                 var RE5 = amount;
@@ -87,10 +87,10 @@ namespace CALBETRA.Managers
 
 
 
-                var Input_2 = $"CID=YOUR_MERCHANT_ID&RID={RID}&CRN={CRN}&AMT={RE5}&VER=1.0&TYP=TEST&CNY=" +
+                var paymentPlainText = $"CID=YOUR_MERCHANT_ID&RID={RID}&CRN={CRN}&AMT={RE5}&VER=1.0&TYP=TEST&CNY=" +
                               $"INR&RTU=https://payments-uat.example//#/axisgateway/&PPI={CRN}|{DateTime.Now.ToString("M/d/yyyy").Replace("-", "")}|{SAPCOUNTER}|{RE4}|{RE5}&RE1=MN&RE2=&RE3=&RE4=&RE5=&CKS={CKS}";
 
-                var PaymentRequest = await _AESEncrypt("YOUR_AES_KEY_16B", Input_2);
+                var PaymentRequest = await _AESEncrypt("YOUR_AES_KEY_16B", paymentPlainText);
 
                 response.Add("PaymentRequest", PaymentRequest);
 
@@ -106,7 +106,7 @@ namespace CALBETRA.Managers
 
 
                 var appName = "Galmelio_Extension_Transact_Receipts_App_Receipts";
-                var app = await _appManager.GetInstalledAppAsync(brequest, appName);
+                var app = await _appManager.GetInstalledAppAsync(selectRequest, appName);
                 long installedAppId = 0;
                 if (app.Result != null)
                     installedAppId = app.Result.InstalledAppId;
@@ -115,7 +115,7 @@ namespace CALBETRA.Managers
                 // transaction type -Receipts
 
                 var isNewEntity = true;
-                var boption = new EntityOptions
+                var options = new EntityOptions
                 {
                     Id = 0,
                     IsIdentity = true,
@@ -125,33 +125,33 @@ namespace CALBETRA.Managers
                     IsExcludeFromAudit = false
                 };
 
-                dynamic bentity = new Dictionary<string, object>();
+                dynamic entity = new Dictionary<string, object>();
 
                 if (isNewEntity)
                 {
-                    bentity.Add("__IsNewEntity", isNewEntity);
-                    bentity.Add("__Id", 0);
+                    entity.Add("__IsNewEntity", isNewEntity);
+                    entity.Add("__Id", 0);
                 }
 
-                bentity.Add("paymentdate", Convert.ToDateTime(DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss")));
-                bentity.Add("customercode", SAPCOUNTER);
-                bentity.Add("customername", RE4);
-                bentity.Add("paymentamount", RE5);
-                bentity.Add("statusid", 1);
-                bentity.Add("referenceid", RID);
-                bentity.Add("customerreferencenumber", CRN);
-                bentity.Add("paymentchecksum", CKSplain.Replace("YOUR_CHECKSUM_KEY", ""));
-                bentity.Add("paymentcsk", CKS);
-                bentity.Add("paymentplaintext", Input_2);
-                bentity.Add("paymentiparameter", PaymentRequest);
-                bentity.Add("enquarychecksum", CKSPaymentEnquiryplain.Replace("YOUR_CHECKSUM_KEY", ""));
-                bentity.Add("enquarycsk", CKSPaymentEnquiry);
-                bentity.Add("enquaryplaintext", InputPaymentEnquiry);
-                bentity.Add("enquaryiparameter", PaymentEnquiry);
+                entity.Add("paymentdate", Convert.ToDateTime(DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss")));
+                entity.Add("customercode", SAPCOUNTER);
+                entity.Add("customername", RE4);
+                entity.Add("paymentamount", RE5);
+                entity.Add("statusid", 1);
+                entity.Add("referenceid", RID);
+                entity.Add("customerreferencenumber", CRN);
+                entity.Add("paymentchecksum", CKSplain.Replace("YOUR_CHECKSUM_KEY", ""));
+                entity.Add("paymentcsk", CKS);
+                entity.Add("paymentplaintext", paymentPlainText);
+                entity.Add("paymentiparameter", PaymentRequest);
+                entity.Add("enquarychecksum", CKSPaymentEnquiryplain.Replace("YOUR_CHECKSUM_KEY", ""));
+                entity.Add("enquarycsk", CKSPaymentEnquiry);
+                entity.Add("enquaryplaintext", InputPaymentEnquiry);
+                entity.Add("enquaryiparameter", PaymentEnquiry);
                 // app details
 
-                bentity.Add("installedappid", installedAppId);
-                var paymentResult = await _repository.SaveAsync(arequest, boption, bentity);
+                entity.Add("installedappid", installedAppId);
+                var paymentResult = await _repository.SaveAsync(arequest, options, entity);
 
                 if (paymentResult.Result != null)
                 {
@@ -192,9 +192,7 @@ namespace CALBETRA.Managers
                 }
             }
 
-            var RESULT = ActionResponse.CreateSuccessResponse("", response);
-
-            return RESULT;
+            return ActionResponse.CreateSuccessResponse("", response);
 
 
 

@@ -73,8 +73,8 @@ namespace CALBETRA.Managers
                     IsStaticReport = true
                 };
                 var reportdata = await _reportManager.GetReportAsync(arequest, reportreq);
-                dynamic GStSummary = (reportdata).Result;
-                tables.Add(GStSummary);
+                dynamic reportResult = reportdata.Result;
+                tables.Add(reportResult);
 
             }
             return SelectResponse<object>.CreateSuccessResponse("Success", tables, 0);

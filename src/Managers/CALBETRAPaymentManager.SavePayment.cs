@@ -54,7 +54,7 @@ namespace CALBETRA.Managers
 
                 var Paymenttype = Enum.Parse(typeof(PaymentType), paymentReq.PaymentTypeId.ToString());
                 var formName = "Galmelio_Extension_Transact_Receipt_App_Receipt_CreateForm";
-                if (paymentReq.PaymentTypeId == 2)
+                if (paymentReq.PaymentTypeId == (int)PaymentType.Payment)
                 {
                     formName = "Galmelio_Extension_Transact_Payments_App_Payments_CreateForm";
                 }
@@ -76,7 +76,7 @@ namespace CALBETRA.Managers
                     enterpriseContactId = (await _invoiceManager.GetInvoiceAsync(srequest, paymentReq.InvoiceIds[0])).Result?.ContactId ?? 0;
                     #endregion
 
-                    Int64 SeriedId = 0;
+                    Int64 seriesId = 0;
                     var defaultPaymentSeries = await _paymentManager.GetDefaultPaymentSeriesAsync(srequest, paymentReq.PaymentTypeId, paymentReq.PaymentModeId);
                     if (string.IsNullOrEmpty(defaultPaymentSeries.Result))
                     {
@@ -85,8 +85,8 @@ namespace CALBETRA.Managers
                     // Parse the JSON into a Voucher object
                     var seriesSetting = JsonHelper.DeserializeJson<Voucher>(defaultPaymentSeries.Result);
 
-                    SeriedId = seriesSetting.SeriesId;
-                    if (SeriedId == 0)
+                    seriesId = seriesSetting.SeriesId;
+                    if (seriesId == 0)
                     {
                         return ActionResponse<Payment>.CreateErrorResponse("error", "Default Series For " + Paymenttype + " is not found.");
                     }
@@ -146,9 +146,9 @@ namespace CALBETRA.Managers
                     paymentdata.paymentamount = "0";
                     paymentdata.journal_paymentmodeid = "0";
                     paymentdata.refdate = paymentReq.RefDate;
-                    paymentdata.seriesid = SeriedId;
+                    paymentdata.seriesid = seriesId;
                     paymentdata.paymentmodeid = paymentReq.PaymentModeId;
-                    paymentdata.journal_seriesid = SeriedId;
+                    paymentdata.journal_seriesid = seriesId;
                     paymentdata.payment_contactid = "0";
                     paymentdata.payment_orgcontactid = "0";
                     paymentdata.remoteid = "0";
@@ -188,8 +188,7 @@ namespace CALBETRA.Managers
             }
             catch (Exception ex)
             {
-                var res = ex;
-                return ActionResponse<Payment>.CreateErrorResponse("1", res.Message);
+                return ActionResponse<Payment>.CreateErrorResponse("1", ex.Message);
             }
 
         }

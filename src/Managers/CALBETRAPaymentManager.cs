@@ -109,8 +109,8 @@ namespace CALBETRA.Managers
 
             if (_wf.Name == "CALBETRA.Payment")
             {
-                var WfStatusId = Galmelio.Transact.Payments.Infos.PaymentStatus.Lookup.Active;
-                if (record.PaymentStatusId == WfStatusId)
+                var activeStatusId = Galmelio.Transact.Payments.Infos.PaymentStatus.Lookup.Active;
+                if (record.PaymentStatusId == activeStatusId)
                 {
 
                     sprlpaymentId = recordId;
@@ -261,13 +261,13 @@ namespace CALBETRA.Managers
             {
                 recordId = action.Data.GetAs<long>("recordId");
 
-                var RefStatusId = Unibase.Platform.Core.Infos.StageStatus.Lookup.Voided;
+                var voidedStatusId = Unibase.Platform.Core.Infos.StageStatus.Lookup.Voided;
                 
-                if (record.refstatusid == RefStatusId)
+                if (record.refstatusid == voidedStatusId)
                 {
-                    dynamic getRecord =  await action.SdkStore.CRM.GetContactsByOrgId(action, recordId);
+                    dynamic contacts =  await action.SdkStore.CRM.GetContactsByOrgId(action, recordId);
 
-                    foreach(var item in getRecord)
+                    foreach(var item in contacts)
                     {
                         await action.SdkStore.CRM.UpdateContactStatus(action, (long)item.accountid, Galmelio.CRM.Infos.ContactStatus.Lookup.Blocked);
                     }
@@ -361,8 +361,8 @@ namespace CALBETRA.Managers
                 productIds.Add(entry.TagName);
             }
             List<string> differences = new List<string>();
-            var count = pids.Where((x) => !productIds.Contains(x));
-            if (count.Count() != 0)
+            var missing = pids.Where((x) => !productIds.Contains(x));
+            if (missing.Count() != 0)
             {
                 differences = pids.Where((x) => !productIds.Contains(x)).ToList();
             }

@@ -112,11 +112,11 @@ namespace CALBETRA.Managers
 
                 srequest.Filter(exp);
 
-                var mappingContactsasync = await GetMappingContactsAsync(srequest);
-                if (mappingContactsasync.Result.Count > 0)
+                var mappingContactsResponse = await GetMappingContactsAsync(srequest);
+                if (mappingContactsResponse.Result.Count > 0)
                 {
 
-                    var mContacts = mappingContactsasync.Result.Select(obj => new Option(obj.ContactName, obj.SapCin.ToString())).ToList();
+                    var mContacts = mappingContactsResponse.Result.Select(obj => new Option(obj.ContactName, obj.SapCin.ToString())).ToList();
                     options.AddRange(mContacts);
                     hasval = true;
 
@@ -130,12 +130,12 @@ namespace CALBETRA.Managers
             if (consultantContacts.Result.Count == 0 && !hasval && string.IsNullOrEmpty(sapCin))
                 options.Add(new Option("No Data found", "0"));
 
-            var cdi = new SelectResponse<List<Option>>
+            var response = new SelectResponse<List<Option>>
             {
                 Result = options,
                 TotalRecords = options.Count
             };
-            return cdi;
+            return response;
 
 
 

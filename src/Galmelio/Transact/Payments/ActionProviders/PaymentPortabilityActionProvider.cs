@@ -55,7 +55,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
 
             try
             {
-                #region Vourcher
+                #region Payment entries
                 var vouchermanager = request.Services.GetService(typeof(IVoucherManager)) as IVoucherManager;
                 dynamic paymentModeTemplateList1 =
                     Newtonsoft.Json.JsonConvert.DeserializeObject<dynamic>(request.Data.ToString(Newtonsoft.Json.Formatting.None));
@@ -70,11 +70,10 @@ namespace Galmelio.Transact.Payments.ActionProviders
 
                 var paymentmanager = request.Services.GetService(typeof(IPaymentManager)) as IPaymentManager;
                 var companyManager = request.Services.GetService(typeof(ICompanyManager)) as ICompanyManager;
-                var paymanger = request.Services.GetService(typeof(CALBETRA.Managers.IContactManager)) as CALBETRA.Managers.IContactManager;
+                var calbetraContactManager = request.Services.GetService(typeof(CALBETRA.Managers.IContactManager)) as CALBETRA.Managers.IContactManager;
                 //Get ledger name
                 var crmResponse = await contactmanager.Select(new SelectRequest("CRMCoreContact.Id", request.Query["Contactid"]) { PageSize = 1 });
-                string Name = crmResponse.Data.FullName;
-                string ledgerName = Name;
+                string ledgerName = crmResponse.Data.FullName;
 
 
                 if (!(request.Data is ExpandoObject) || ((ExpandoObject)request.Data).Any() == false)
@@ -94,7 +93,7 @@ namespace Galmelio.Transact.Payments.ActionProviders
                     x.PaymentAmount = x.PaymentAmount != 0 ? x.PaymentAmount : Convert.ToDecimal(totalAmount);
                     x.RefDate = Convert.ToDateTime(x.PortabilityRefDate);
                     x.IsIntegrationData = true;
-                    if (x.PaymentModeId == 2) //cheque/DD
+                    if (x.PaymentModeId == (int)PaymentMode.Cheque) //cheque/DD
                     {
                         x.ChequeDate = string.IsNullOrEmpty(x.PortabilityChequeDate) ? null : Convert.ToDateTime(x.PortabilityChequeDate);
                         if (x.ChequeDate.ToString() == "")
