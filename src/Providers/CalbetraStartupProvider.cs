@@ -36,39 +36,39 @@ namespace CALBETRA.Providers
                 {
                     Identity = identity
                 };
-                IContactManager contactmanager = DependencyConfig.Resolve<IContactManager>();
-                Galmelio.CRM.Contacts.Managers.IContactManager _crmContactManager = DependencyConfig.Resolve<Galmelio.CRM.Contacts.Managers.IContactManager>();
-                IFormManager _formManager = DependencyConfig.Resolve<IFormManager>();
-                IAppManager _appManager = DependencyConfig.Resolve<IAppManager>();
-                string sapcin = contactmanager.GetSapCinAsync(req, identity.UserId).Result;
-                var contact = _crmContactManager.GetContactAsync(req, identity.UserId).Result;
+                IContactManager contactManager = DependencyConfig.Resolve<IContactManager>();
+                Galmelio.CRM.Contacts.Managers.IContactManager crmContactManager = DependencyConfig.Resolve<Galmelio.CRM.Contacts.Managers.IContactManager>();
+                IFormManager formManager = DependencyConfig.Resolve<IFormManager>();
+                IAppManager appManager = DependencyConfig.Resolve<IAppManager>();
+                string sapcin = contactManager.GetSapCinAsync(req, identity.UserId).Result;
+                var contact = crmContactManager.GetContactAsync(req, identity.UserId).Result;
                 if (!string.IsNullOrEmpty(sapcin))
                 {
                     identity.AddSetting("sapcin", sapcin);
                 }
-                if (((SelectRequest)req).Identity.IsRestrictedUser)
+                if (req.Identity.IsRestrictedUser)
                 {
-                    IAddressManager _addressManager = DependencyConfig.Resolve<IAddressManager>();
-                    Galmelio.CRM.Contacts.Managers.IOrganizationManager orgmgr = DependencyConfig.Resolve<Galmelio.CRM.Contacts.Managers.IOrganizationManager>();
+                    IAddressManager addressManager = DependencyConfig.Resolve<IAddressManager>();
+                    Galmelio.CRM.Contacts.Managers.IOrganizationManager organizationManager = DependencyConfig.Resolve<Galmelio.CRM.Contacts.Managers.IOrganizationManager>();
 
                     if (contact.Result != null)
                     {
-                        var _addressResult = _addressManager.GetAddressesByContactIdAsync(req, contact.Result.OrganizationId);
-                        var organization = orgmgr.GetOrganizationAsync(req, contact.Result.OrganizationId).Result;
-                        var AddressAppName = "Galmelio_Platform_Crm_Contacts_App_Contacts";
-                        var AddressDuplicateForm = "Galmelio_Crm_Platform_Contacts_Create_Address_contacts_Duplicate";
-                        var result = _formManager.GetFormAsync(req, AddressDuplicateForm).Result;
-                        var addressappResult = _appManager.GetInstalledAppAsync(req, AddressAppName).Result;
+                        var addressResult = addressManager.GetAddressesByContactIdAsync(req, contact.Result.OrganizationId);
+                        var organization = organizationManager.GetOrganizationAsync(req, contact.Result.OrganizationId).Result;
+                        var addressAppName = "Galmelio_Platform_Crm_Contacts_App_Contacts";
+                        var addressDuplicateForm = "Galmelio_Crm_Platform_Contacts_Create_Address_contacts_Duplicate";
+                        var formResult = formManager.GetFormAsync(req, addressDuplicateForm).Result;
+                        var addressAppResult = appManager.GetInstalledAppAsync(req, addressAppName).Result;
 
-                        if (_addressResult.Result.Result.Count != 0 && addressappResult.Result != null && organization.Result != null
-                            && addressappResult.Result.InstalledAppId == organization.Result.InstalledAppId && result.Result != null)
+                        if (addressResult.Result.Result.Count != 0 && addressAppResult.Result != null && organization.Result != null
+                            && addressAppResult.Result.InstalledAppId == organization.Result.InstalledAppId && formResult.Result != null)
                         {
                             identity.AddSetting("IsHavingAddress", true);
                         }
                         else
                         {
                             identity.AddSetting("IsHavingAddress", false);
-                            identity.AddSetting("AddressFormId", result.Result?.FormId);
+                            identity.AddSetting("AddressFormId", formResult.Result?.FormId);
                             identity.AddSetting("AddressOrganizationId", contact.Result.OrganizationId);
                         }
                     }

@@ -32,12 +32,12 @@ namespace CALBETRA.Providers.ActionProviders
 
         public async Task<ActionResponse<FormActionResponse>> ExecuteAsync(ActionRequest request, FormActionProviderObject providerObject)
         {
-            var ID = providerObject.IdValue;
-            var RequestObj = providerObject.RequestObject;
-            var docPly = providerObject.DocParametersList;
+            var id = providerObject.IdValue;
+            var requestObject = providerObject.RequestObject;
+            var docParams = providerObject.DocParametersList;
             var actionPKValue = providerObject.DefaultPKValue;
-            IDictionary<string, dynamic> dynObj = RequestObj;
-            var reqGet = SelectRequest.FromRequest(request);
+            IDictionary<string, dynamic> dynObj = requestObject;
+            var selectRequest = SelectRequest.FromRequest(request);
 
             //Database Query Execution...
             var dbContext = DependencyConfig.Resolve<IDbContext>();
@@ -50,10 +50,10 @@ namespace CALBETRA.Providers.ActionProviders
                 var getSap = new Select("unibasecmn_groupwisetags").Columns("groupwisetagid,refid")
                      .InnerJoin("sprlcrm_contactdetails", Exp.EqColumns("unibasecmn_groupwisetags.refid",
                      "sprlcrm_contactdetails.contactid")).Where("sapcin", refid);
-                var dataTable = getSap.ToString();
-                List<Parameter> Parameters = new List<Parameter>();
-                Parameters.Add(new Parameter("@sapcin", refid));
-                var res = await GetDataTableAsync(reqGet, dataTable.ToString(), Parameters);
+                var sql = getSap.ToString();
+                List<Parameter> parameters = new List<Parameter>();
+                parameters.Add(new Parameter("@sapcin", refid));
+                var res = await GetDataTableAsync(selectRequest, sql, parameters);
                 if (res.Rows.Count > 0)
                 {
                     dynObj["refid"] = res.Rows[0]["refid"];

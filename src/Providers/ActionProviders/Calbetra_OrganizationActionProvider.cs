@@ -17,7 +17,7 @@ namespace CALBETRA.Providers.ActionProviders
     public class Calbetra_OrganizationActionProvider : BaseFormActionProvider, IFormActionProvider
     {
 
-        #region IProjAction Members
+        #region IFormActionProvider Members
         public override bool isOptional => true;
 
         public string ControllerClass => GetType().AssemblyQualifiedName;
@@ -55,13 +55,13 @@ namespace CALBETRA.Providers.ActionProviders
             var legalname= requestObj["legalname"].ToString();
             var legalname_trimspaces = legalname.Replace(" ",string.Empty).Replace("'", "''");
             var legalname_escaped = legalname.Replace("'", "''");
-            var sqr = "select contactname from galmeliocrm_contacts inner join galmeliocrm_organizations on galmeliocrm_contacts.contactid =galmeliocrm_organizations.organizationid where replace(contactname, ' ', '') = '" + legalname_trimspaces + "' and organizationid!="+orgid+"";
+            var sql = "select contactname from galmeliocrm_contacts inner join galmeliocrm_organizations on galmeliocrm_contacts.contactid =galmeliocrm_organizations.organizationid where replace(contactname, ' ', '') = '" + legalname_trimspaces + "' and organizationid!="+orgid+"";
             var dbcontext = DependencyConfig.Resolve<IDbContext>();
-            var contact = await dbcontext.GetTableAsync(GetConnectionAsync(request), sqr, InstructionType.Query, null);
+            var contact = await dbcontext.GetTableAsync(GetConnectionAsync(request), sql, InstructionType.Query, null);
             string oldcin ="";
             if(contact.Rows.Count>0){
-                var uniquenessCheckCondtionForAny = await contactManager.GetContactByUseridAsync(orgRequest, orgid);
-                oldcin = uniquenessCheckCondtionForAny.Result.CIN;
+                var contactResponse = await contactManager.GetContactByUseridAsync(orgRequest, orgid);
+                oldcin = contactResponse.Result.CIN;
                 string query = "update galmeliocrm_contacts set contactname='" + legalname_escaped+'-'+oldcin?.Replace("'", "''") + "',legalname='" + legalname_escaped + "' where contactid=" + Convert.ToUInt64(requestObj["organizationid"].ToString()) + "";
                 await dbcontext.ExecuteAsync(GetConnectionAsync(request), query, InstructionType.Query, null);
             }else{

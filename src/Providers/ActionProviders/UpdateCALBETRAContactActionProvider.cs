@@ -31,7 +31,7 @@ namespace CALBETRA.Providers.ActionProviders
 
             var obj = providerObject.RequestObject;
 
-            var formDict = providerObject.DocParametersList;
+            var docParams = providerObject.DocParametersList;
 
             var defaultPkValue = providerObject.DefaultPKValue;
 

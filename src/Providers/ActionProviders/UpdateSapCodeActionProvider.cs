@@ -55,7 +55,7 @@ namespace CALBETRA.Providers.ActionProviders
             var defaultPk = providerObject.DefaultPKValue;
             IDictionary<string, dynamic> data = providerObject.RequestObject;
 
-            var _dbContext = DependencyConfig.Resolve<IDbContext>();
+            var dbContext = DependencyConfig.Resolve<IDbContext>();
 
             var contactID = Convert.ToInt64(data["contactid"].ToString());
             long orgStageID = 0;
@@ -67,36 +67,36 @@ namespace CALBETRA.Providers.ActionProviders
             if (contactID==0)
             {
 
-                var OrgSql = new Select("galmeliocrm_contacts")
+                var orgSql = new Select("galmeliocrm_contacts")
                     .Columns(new string[] { "galmeliocrm_organizations.stageid as orgstage,galmeliocrm_contacts.*,galmeliocrm_organizations.installedappid as orginstaledappid,galmeliocrm_organizations.versionguid as orgversionguid" })
                     .InnerJoin("galmeliocrm_organizations", Exp.EqColumns("galmeliocrm_organizations.organizationid", "galmeliocrm_contacts.contactid"))
                     .Where("cin", (object)data["cin"].ToString());
                 var colOrgParameters = new List<Parameter>();
                 colOrgParameters.Add(new Parameter("cin", data["cin"].ToString()));
-                var OrgDataTable = await _dbContext.GetTableAsync(GetConnectionAsync(request), OrgSql.ToString(), InstructionType.SQL, colOrgParameters);
+                var orgDataTable = await dbContext.GetTableAsync(GetConnectionAsync(request), orgSql.ToString(), InstructionType.SQL, colOrgParameters);
 
                 
-                if (OrgDataTable.Rows.Count == 0)
+                if (orgDataTable.Rows.Count == 0)
                 {
                     return ActionResponse<FormActionResponse>.CreateErrorResponse("1", " Customer Not Found", null);
                 }
-                contactID = Convert.ToInt64(OrgDataTable.Rows[0]["contactid"]);
-                orgStageID = Convert.ToInt64(OrgDataTable.Rows[0]["orgstage"]);
-                orgInstalledAppID = Convert.ToInt64(OrgDataTable.Rows[0]["orginstaledappid"]);
-                orgVersionGuid = OrgDataTable.Rows[0]["orgversionguid"].ToString();
+                contactID = Convert.ToInt64(orgDataTable.Rows[0]["contactid"]);
+                orgStageID = Convert.ToInt64(orgDataTable.Rows[0]["orgstage"]);
+                orgInstalledAppID = Convert.ToInt64(orgDataTable.Rows[0]["orginstaledappid"]);
+                orgVersionGuid = orgDataTable.Rows[0]["orgversionguid"].ToString();
 
             }
 
             var stageManager = DependencyConfig.Resolve<IStageManager>();
 
-            var Sql = new Select("sprlcrm_contactdetails")
+            var sql = new Select("sprlcrm_contactdetails")
                 .AllColumns()
                 .Where("contactid", (object)contactID);
             var collParameters = new List<Parameter>();
             collParameters.Add(new Parameter("contactid", contactID));
 
 
-            var dtTable = await _dbContext.GetTableAsync(GetConnectionAsync(request), Sql.ToString(), InstructionType.SQL, collParameters);
+            var dtTable = await dbContext.GetTableAsync(GetConnectionAsync(request), sql.ToString(), InstructionType.SQL, collParameters);
 
 
             if (dtTable.Rows.Count > 0)
@@ -130,7 +130,7 @@ namespace CALBETRA.Providers.ActionProviders
 
             if (isUpdate)
             {
-                var stageRequest1 = new ChangeStage
+                var stageRequest = new ChangeStage
                 {
                     OldStageId = orgStageID,
                     InstalledAppId = orgInstalledAppID,
@@ -139,12 +139,12 @@ namespace CALBETRA.Providers.ActionProviders
 
                 var appManager = DependencyConfig.Resolve<IAppManager>();
 
-                var stageResponse1 = await stageManager.GetStagesAsync(SelectRequest.FromRequest(request), orgInstalledAppID);
+                var stageResponse = await stageManager.GetStagesAsync(SelectRequest.FromRequest(request), orgInstalledAppID);
 
-                var stage = stageResponse1.Result.Find(x => x.StageName == "Activated");
+                var stage = stageResponse.Result.Find(x => x.StageName == "Activated");
 
-                stageRequest1.StageId = stage.StageId;
-                await stageManager.ChangeStageAsync(request, stageRequest1);
+                stageRequest.StageId = stage.StageId;
+                await stageManager.ChangeStageAsync(request, stageRequest);
             }
 
             return ActionResponse<FormActionResponse>.CreateSuccessResponse("Sucess", new FormActionResponse { Obj = null, PkValue = defaultPk  });

@@ -102,14 +102,14 @@ namespace CALBETRA.Providers.ActionProviders
 
             var srequest = SelectRequest.FromRequest(request);
             var SerialNo = dictObj["serialno_serialno"]?.ToString();
-            var Branch = dictObj["currentwarehouseid_branchshortcode"]?.ToString();
+            var branchCode = dictObj["currentwarehouseid_branchshortcode"]?.ToString();
 
             SelectResponse<Stock> StockInfo = await _dcManager.GetStockbySerialNoAsync(srequest, SerialNo, 0L, 0L);
             if (string.IsNullOrEmpty(SerialNo))
             {
                 return ActionResponse<FormActionResponse>.CreateErrorResponse("417", $"Serial Number required");
             }
-            if (string.IsNullOrEmpty(Branch))
+            if (string.IsNullOrEmpty(branchCode))
             {
                 return ActionResponse<FormActionResponse>.CreateErrorResponse("417", $"Branch required");
             }
@@ -119,10 +119,10 @@ namespace CALBETRA.Providers.ActionProviders
             }
             if (StockInfo.Result.StockStatusId == 5 || StockInfo.Result.StockStatusId == 9)// 5- AgentAllocated && 9- BranchStockTransfered
             {
-                var BranchInfo = await _companyManager.GetBranchbyCodeAsync(srequest, Branch);
+                var BranchInfo = await _companyManager.GetBranchbyCodeAsync(srequest, branchCode);
                 if (BranchInfo.Result == null)
                 {
-                    return ActionResponse<FormActionResponse>.CreateErrorResponse("417", $"{Branch} - Branch not found");
+                    return ActionResponse<FormActionResponse>.CreateErrorResponse("417", $"{branchCode} - Branch not found");
                 }
                 var stock_values = new Dictionary<string, object>()
                            {
@@ -131,13 +131,13 @@ namespace CALBETRA.Providers.ActionProviders
                                { "CurrentWarehouseId", BranchInfo.Result.BranchId }
                            };
 
-                Update stockresult = new Update("galmeliotransact_stocks")
+                Update stockUpdate = new Update("galmeliotransact_stocks")
                                    .Values(stock_values)
                                    .Where(Exp.Eq("stockid", StockInfo.Result.StockId));
-                var result1 = await BaseManager._repository.ExecuteAsync(request, stockresult);
-                if (result1.Status == ResponseStatus.Error)
+                var result = await BaseManager._repository.ExecuteAsync(request, stockUpdate);
+                if (result.Status == ResponseStatus.Error)
                 {
-                    return ActionResponse<FormActionResponse>.CreateErrorResponse("417", result1.Message);
+                    return ActionResponse<FormActionResponse>.CreateErrorResponse("417", result.Message);
                 }
             }
             else

@@ -98,26 +98,26 @@ namespace Galmelio.Paybacks.Providers.ActionProviders
             var dbContext = DependencyConfig.Resolve<IDbContext>();
             SelectRequest selectRequest = SelectRequest.FromRequest(request);
 
-            var dc = DependencyConfig.Resolve<IDcManager>();
-            var paybackmanager = DependencyConfig.Resolve<ISchemeManager>();
+            var dcManager = DependencyConfig.Resolve<IDcManager>();
+            var schemeManager = DependencyConfig.Resolve<ISchemeManager>();
 
             var contactManager = DependencyConfig.Resolve<IContactManager>();
 
 
-            IDictionary<string, dynamic> Input = requestObject;
+            IDictionary<string, dynamic> input = requestObject;
             ActionResponse<FormActionResponse> result = new ActionResponse<FormActionResponse>();
             result.Result = new FormActionResponse();
 
-            string serialNumber = Input["serialno"].ToString();
-            var sapcin = Input["sapcin"].ToString();
-            var giftedStatus = Convert.ToBoolean(Input["gifttedstatus"]);
-            var giftedDateText = Input.TryGetValue("gifteddate", out object giftedDateValue) ? giftedDateValue?.ToString() : null;
+            string serialNumber = input["serialno"].ToString();
+            var sapcin = input["sapcin"].ToString();
+            var giftedStatus = Convert.ToBoolean(input["gifttedstatus"]);
+            var giftedDateText = input.TryGetValue("gifteddate", out object giftedDateValue) ? giftedDateValue?.ToString() : null;
             DateTime? giftedDate = string.IsNullOrEmpty(giftedDateText) ? null : Convert.ToDateTime(giftedDateText);
             if (!string.IsNullOrEmpty(serialNumber))
             {
 
 
-                var stockResponse = await dc.GetStockbySerialNoAsync(selectRequest, serialNumber);
+                var stockResponse = await dcManager.GetStockbySerialNoAsync(selectRequest, serialNumber);
 
                 if (stockResponse.Result == null)
                 {
@@ -129,21 +129,21 @@ namespace Galmelio.Paybacks.Providers.ActionProviders
 
                 if (loyaltyContactId != 0)
                 {
-                    var audits = await paybackmanager.GetLoyaltyAuditByContactIdAndStockIdAsync(selectRequest, loyaltyContactId, stockResponse.Result.StockId);
+                    var audits = await schemeManager.GetLoyaltyAuditByContactIdAndStockIdAsync(selectRequest, loyaltyContactId, stockResponse.Result.StockId);
                     if (audits.Result == null)
                     {
                         return ActionResponse<FormActionResponse>.CreateErrorResponse("1", serialNumber + " Serial Number is  not belongs to this " + sapcin + " Contact");
                     }
 
-                    Dictionary<string, object> Values = new Dictionary<string, object>();
-                    Values.Add("lastupdatedby", request.Identity.UserId);
-                    Values.Add("lastupdateddate", DateTime.UtcNow);
-                    Values.Add("gifttedstatus", giftedStatus);
-                    Values.Add("gifteddate", giftedDate);
+                    Dictionary<string, object> values = new Dictionary<string, object>();
+                    values.Add("lastupdatedby", request.Identity.UserId);
+                    values.Add("lastupdateddate", DateTime.UtcNow);
+                    values.Add("gifttedstatus", giftedStatus);
+                    values.Add("gifteddate", giftedDate);
 
 
                     Update query = new Update("galmeliopaybacks_loyaltyaudits")
-                                   .Values(Values)
+                                   .Values(values)
                                    .Where(Exp.Eq("loyaltyauditid", audits.Result.LoyaltyAuditId));
                     var response = await _repository.ExecuteAsync(request, query);
                     if (response.Status == ResponseStatus.Error)

@@ -50,12 +50,12 @@ namespace Galmelio.Transact.Offers.ActionProviders
            
             ExpandoObject requestobj = (ExpandoObject)dictObj["RequestObj"];
             IDictionary<string, object> req = requestobj;
-            string data = Convert.ChangeType(req["offerid"].ToString(), typeof(object)).ToString();
+            string data = req["offerid"].ToString();
             long offerid = Convert.ToInt64(data);
-            string ItemIncludedTags = Convert.ChangeType(req["itemincludedtags"]?.ToString(), typeof(object))?.ToString();
-            string ExcludedTags = Convert.ChangeType(req["itemexcludedtags"]?.ToString(), typeof(object))?.ToString();
-            string ParentIncludedTags = Convert.ChangeType(req["parentincludedtags"]?.ToString(), typeof(object))?.ToString();
-            string ParentTag = Convert.ChangeType(req["isparenttag"]?.ToString(), typeof(object))?.ToString();
+            string ItemIncludedTags = req["itemincludedtags"]?.ToString();
+            string ExcludedTags = req["itemexcludedtags"]?.ToString();
+            string ParentIncludedTags = req["parentincludedtags"]?.ToString();
+            string ParentTag = req["isparenttag"]?.ToString();
             bool isparenttag = Convert.ToBoolean(ParentTag);
             var planinfo = docParameters.Find(x => x.DocType == "galmeliotransact_plans");
             var docparamobj = planinfo.Parameters;
@@ -85,16 +85,16 @@ namespace Galmelio.Transact.Offers.ActionProviders
 
                                     var tagManager = DependencyConfig.Resolve<ITagManager>();
                                     var _offerManager = DependencyConfig.Resolve<IOfferManager>();
-                                    var TagCatagory = await tagManager.GetTagCategoryAsync(SRequest, "Galmelio_Extensions_Transact_Transact_TagCategory_Items");
-                                    if (TagCatagory.Result != null)
+                                    var tagCategory = await tagManager.GetTagCategoryAsync(SRequest, "Galmelio_Extensions_Transact_Transact_TagCategory_Items");
+                                    if (tagCategory.Result != null)
                                     {
-                                        var GetTagItems = await tagManager.GetTagItemsAsync(SRequest, childtagid, TagCatagory.Result.TagCategoryId);
-                                        foreach (TagItem TagItem in GetTagItems.Result)
+                                        var tagItems = await tagManager.GetTagItemsAsync(SRequest, childtagid, tagCategory.Result.TagCategoryId);
+                                        foreach (TagItem tagItem in tagItems.Result)
                                         {
-                                            var response = await _offerManager.GetPlanItemAsync(SRequest, planId, TagItem.RefId);
+                                            var response = await _offerManager.GetPlanItemAsync(SRequest, planId, tagItem.RefId);
                                             if (response.Result == null)
                                             {
-                                                #region "..New Plan property under Plan.."
+                                                #region "..Add item to plan.."
                                                 bool isNewEntity = true;
                                                 EntityOptions options = new EntityOptions()
                                                 {
@@ -115,7 +115,7 @@ namespace Galmelio.Transact.Offers.ActionProviders
                                                 parameters.Add("statusid", 1);
 
                                                 parameters.Add("planid", planId);
-                                                parameters.Add("itemid", TagItem.RefId);
+                                                parameters.Add("itemid", tagItem.RefId);
                                                 
                                                 var result = await _repository.SaveAsync(request, options, parameters);
                                                 #endregion
@@ -140,20 +140,20 @@ namespace Galmelio.Transact.Offers.ActionProviders
                         var _offerManager = DependencyConfig.Resolve<IOfferManager>();
                         var identity = new AppIdentity("", 0);
                         var srequest = new SelectRequest(request.Transaction) { Identity = request.Identity };
-                        var tagcatagory = await tagManager.GetTagCategoryAsync(srequest, "Galmelio_Extensions_Transact_Transact_TagCategory_Items");
-                        if (tagcatagory.Result != null)
+                        var tagCategory = await tagManager.GetTagCategoryAsync(srequest, "Galmelio_Extensions_Transact_Transact_TagCategory_Items");
+                        if (tagCategory.Result != null)
                         {
                             foreach (var tagid in tags)
                             {
                                 long id = Convert.ToInt64(tagid);
                                 
-                                var GetTagItems = await tagManager.GetTagItemsAsync(srequest, id, tagcatagory.Result.TagCategoryId);
-                                foreach (TagItem TagItem in GetTagItems.Result)
+                                var tagItems = await tagManager.GetTagItemsAsync(srequest, id, tagCategory.Result.TagCategoryId);
+                                foreach (TagItem tagItem in tagItems.Result)
                                 {
-                                    var response = await _offerManager.GetPlanItemAsync(srequest, planId, TagItem.RefId);
+                                    var response = await _offerManager.GetPlanItemAsync(srequest, planId, tagItem.RefId);
                                     if (response.Result == null)
                                     {
-                                        #region "..New Plan property under Plan.."
+                                        #region "..Add item to plan.."
                                         bool isNewEntity = true;
                                         EntityOptions options = new EntityOptions()
                                         {
@@ -174,7 +174,7 @@ namespace Galmelio.Transact.Offers.ActionProviders
                                         parameters.Add("statusid", 1);
 
                                         parameters.Add("planid", planId);
-                                        parameters.Add("itemid", TagItem.RefId);
+                                        parameters.Add("itemid", tagItem.RefId);
                                         var result = await _repository.SaveAsync(request, options, parameters);
                                         #endregion
                                     }
@@ -184,7 +184,7 @@ namespace Galmelio.Transact.Offers.ActionProviders
                     }
                 }
             }
-            #region "..Save and Respond.."
+            #region "..Respond.."
             FormActionResponse res = new FormActionResponse();
             res.Obj = dictObj as ExpandoObject;
             res.PkValue = defaultPKValue;
